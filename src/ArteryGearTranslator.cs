@@ -1,0 +1,23 @@
+namespace ArteryGearTranslator
+{
+    enum ESrcLoc
+    {
+        CN,
+        JAP
+    }
+    enum ELangType
+    {
+        CN,
+        JAP,
+        KOR
+    }
+
+    struct KORChecked
+    {
+        /// <summary>
+        /// Holds a plot text and whether it was judged not Korean.
+        /// </summary>
+        public string PlotContent;
+        public bool bIsNotKorean;
+    }
+}
