@@ -9,7 +9,8 @@ namespace ArteryGearTranslator
     {
         CN,
         JAP,
-        KOR
+        KOR,
+        Unknown
     }
 
     struct KORChecked

@@ -20,7 +20,7 @@ namespace ArteryGearTranslator
         /// </summary>
         public static string GetLanguageType(string SrcText)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api-free.deepl.com/v2/translate");
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Environment.GetEnvironmentVariable("DEEPL_API_URL") ?? "https://api-free.deepl.com/v2/translate");
             if (request.RequestUri.Scheme == Uri.UriSchemeHttps)
             {
                 // These are process-wide ServicePointManager settings, so they also apply to every
@@ -28,13 +28,11 @@ namespace ArteryGearTranslator
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
-            string authKey = "YOUR_DEEPL_AUTH_KEY";
+            string authKey = Environment.GetEnvironmentVariable("DEEPL_AUTH_KEY") ?? "YOUR_DEEPL_AUTH_KEY";
             request.Headers.Add("Authorization", "DeepL-Auth-Key " + authKey);
             request.Method = "POST";
             string srcText = SrcText;
-            // The text is concatenated into the form body without URL encoding, so '&', '=' or '+'
-            // in SrcText change how the form is parsed.
-            byte[] data = Encoding.UTF8.GetBytes("text=" + srcText + "&target_lang=ko");
+            byte[] data = Encoding.UTF8.GetBytes("text=" + Uri.EscapeDataString(srcText) + "&target_lang=ko");
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = data.Length;
             request.Timeout = 30000;
@@ -77,17 +75,17 @@ namespace ArteryGearTranslator
         /// </summary>
         public static string Translate(string SrcText, ref int err)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api-free.deepl.com/v2/translate");
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Environment.GetEnvironmentVariable("DEEPL_API_URL") ?? "https://api-free.deepl.com/v2/translate");
             if (request.RequestUri.Scheme == Uri.UriSchemeHttps)
             {
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
-            string authKey = "YOUR_DEEPL_AUTH_KEY";
+            string authKey = Environment.GetEnvironmentVariable("DEEPL_AUTH_KEY") ?? "YOUR_DEEPL_AUTH_KEY";
             request.Headers.Add("Authorization", "DeepL-Auth-Key " + authKey);
             request.Method = "POST";
             string srcText = SrcText;
-            byte[] data = Encoding.UTF8.GetBytes("text=" + srcText + "&target_lang=ko");
+            byte[] data = Encoding.UTF8.GetBytes("text=" + Uri.EscapeDataString(srcText) + "&target_lang=ko");
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = data.Length;
             request.Timeout = 30000;

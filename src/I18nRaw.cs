@@ -135,9 +135,9 @@ namespace ArteryGearTranslator
                     int j = i + TextStartLength;
                     for (; j < BufferStreamLength; ++j)
                     {
-                        // This scan does not skip escaped quotes the way CollectKeyText does.
                         // OriginText's length decides how many original bytes are replaced.
-                        if (BufferStream[j] == FindTextEnd)
+                        if (BufferStream[j] == FindTextEnd &&
+                            (j < 1 || BufferStream[j - 1] != '\\'))
                             break;
                         Utils.AddByteToArray(ref OriginText, BufferStream[j]);
                     }

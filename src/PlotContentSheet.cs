@@ -164,7 +164,7 @@ class PlotContentSheet
 			LogDivideCount = 1;
 		}
 		// The source language is a static setting, so it holds for every batch started afterwards.
-		TranslateKorean.GLoc = LangType == ELangType.CN ? ESrcLoc.SrcLoc_CN : ESrcLoc.SrcLoc_JP;
+		TranslateKorean.GLoc = LangType == ELangType.CN ? ESrcLoc.CN : ESrcLoc.JAP;
 		foreach (var It in CollectedStr)
 		{
 			if (It.Value.Length == 0)

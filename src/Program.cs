@@ -7,11 +7,12 @@ namespace ArteryGearTranslator
     class Program
     {
         /// <summary>
-        /// Checks at least 9 arguments before dispatching, but Plot mode reads up to args[13].
+        /// Checks for at least 9 arguments before dispatching, or 14 in Plot mode, which reads up
+        /// to args[13].
         /// </summary>
         static void Main(string[] args)
         {
-            if (args.Length < 9)
+            if (args.Length < 9 || (args.Length < 14 && Utils.EqualString(args[0], "Plot")))
             {
                 Console.WriteLine("Error : Require More Arguments");
                 return;

@@ -15,7 +15,7 @@ class TranslateKorean
 	/// <summary>
 	/// Static, so every instance uses whichever source language was set last.
 	/// </summary>
-	public static ESrcLoc GLoc = ESrcLoc.SrcLoc_CN;
+	public static ESrcLoc GLoc = ESrcLoc.CN;
 	public stringMap StringMap;
 	static object lockObject = new object();
 	

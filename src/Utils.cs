@@ -101,16 +101,16 @@ namespace ArteryGearTranslator
             return Src[SrcOffset] == ToCheck[0];
         }
         /// <summary>
-        /// Compares only the common prefix: "ab" and "abc" are equal. '#' in ToCheck matches any
-        /// character except at position 0, which is rechecked below.
+        /// Strings of different lengths are not equal. '#' in ToCheck matches any character
+        /// except at position 0, which is rechecked below.
         /// </summary>
         static public bool EqualString(string Src, string ToCheck, bool bCaseSensitive = false)
         {
-            if (Src.Length == 0 && ToCheck.Length == 0)
-                return true;
-
-            if (Src.Length == 0 || ToCheck.Length == 0)
+            if (Src.Length != ToCheck.Length)
                 return false;
+
+            if (Src.Length == 0)
+                return true;
 
             for (var i = 0; i < Src.Length && i < ToCheck.Length; i++)
             {
@@ -164,7 +164,7 @@ namespace ArteryGearTranslator
                         iter += 2;
                     }
                 }
-                else if(iter < SizeToCheck - 1 && Src[i] != ToCheckWithWildCard[iter + 1])
+                else
                 {
                     break;
                 }
@@ -181,17 +181,16 @@ namespace ArteryGearTranslator
         }
 
         /// <summary>
-        /// Reads up to Delim, dropping every Except byte. The delimiter is consumed, not returned.
-        /// The last byte before end of file is read but not appended, because the loop condition
-        /// tests end of file after the read.
+        /// Reads up to Delim or the end of the file, dropping every Except byte. The delimiter is
+        /// consumed, not returned.
         /// </summary>
         static public string GetLine(ref FileStream File, byte Delim, byte Except = 0)
         {
             var FirstLetter = new byte[0];
-            for (var next = (byte)File.ReadByte(); next != Delim && !IsEOF(File); next = (byte)File.ReadByte())
+            for (var next = File.ReadByte(); next != Delim && next != -1; next = File.ReadByte())
             {
                 if (Except != next)
-                    AddByteToArray(ref FirstLetter, next);
+                    AddByteToArray(ref FirstLetter, (byte)next);
             }
 
             return ByteToString(FirstLetter);
@@ -202,16 +201,20 @@ namespace ArteryGearTranslator
         static public byte[] GetLine(ref MemoryStream Stream, byte Delim, byte Except = 0)
         {
             var FirstLetter = new byte[0];
-            for (var next = (byte)Stream.ReadByte(); next != Delim && Stream.Position < Stream.Length; next = (byte)Stream.ReadByte())
+            for (var next = Stream.ReadByte(); next != Delim && next != -1; next = Stream.ReadByte())
             {
                 if (Except != next)
-                    AddByteToArray(ref FirstLetter, next);
+                    AddByteToArray(ref FirstLetter, (byte)next);
             }
 
             return FirstLetter;
         }
         
         static public string ErrorString = "(Err)";
+        public const byte O = (byte)'O';
+        public const byte COMMA = (byte)',';
+        public const byte QUOTE = (byte)'"';
+        public const byte NEXTLINE = (byte)'\n';
         static public void ReplaceStr(ref string Text, int index, string Dst, int NumDelete)
         {
             StringBuilder strBuilder = new StringBuilder();
@@ -279,7 +282,7 @@ namespace ArteryGearTranslator
             Console.Write(FileName);
             // OpenOrCreate creates an empty file if the name is missing; an empty file leaves both
             // ref outputs unchanged.
-            var File = new FileStream(SrcDirectory + "\\" + FileName, FileMode.OpenOrCreate);
+            var File = new FileStream((SrcDirectory + "\\" + FileName).Replace('\\', Path.DirectorySeparatorChar), FileMode.OpenOrCreate);
             var FileSize = File.Length;
             if(FileSize > 0)
             {
@@ -354,6 +357,7 @@ namespace ArteryGearTranslator
         /// </summary>
         static public void DumpTo(string DestFilePath, bool bEncrypt, byte[] BufferStream)
         {           
+            DestFilePath = DestFilePath.Replace('\\', Path.DirectorySeparatorChar);
             System.IO.File.Delete(DestFilePath);
             var File = new FileStream(DestFilePath, FileMode.Create);
             if (bEncrypt) 

@@ -1,0 +1,111 @@
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace ArteryGearTranslator.Tests;
+
+public class UtilsTests
+{
+	[Fact]
+	public void GenerateFormatTextNumbersEachRun()
+	{
+		string[] Params = new string[0];
+		Utils.GenerateFormatText("Deal 1,000 to{0}<color=red>all</color>", out string Format, ref Params);
+		Assert.Equal("Deal {0} to{1} {2}", Format);
+		Assert.Equal(new[] { "1,000", "{0}", "<color=red>all</color>" }, Params);
+	}
+
+	[Fact]
+	public void CompositeByTranslateRebuildsOrMarksTheError()
+	{
+		var Pieces = new Dictionary<string, string> { { "攻击{0}", "공격{0}" }, { "10", "10" } };
+		Assert.Equal("공격10", Utils.CompositeByTranslate("攻击10", Pieces));
+
+		Pieces.Remove("10");
+		Assert.Equal("(Err)공격10\\n(Src)攻击10", Utils.CompositeByTranslate("攻击10", Pieces));
+	}
+
+	[Fact]
+	public void WildCardSkipsUpToTheNextCharacter()
+	{
+		int Size = 0;
+		Assert.True(Utils.EqualStringWithWildCard("abbcd", "a*c", 3, ref Size));
+		Assert.Equal(4, Size);
+	}
+
+	[Fact]
+	public void IsTagOpenEndsASpriteAtItsOwnBracketAndOtherTagsAtTheirClosingTag()
+	{
+		int End = 0;
+		Assert.True(Utils.IsTagOpen("<sprite=1>ab", 0, ref End));
+		Assert.Equal(10, End);
+		Assert.True(Utils.IsTagOpen("<color=red>ab</color>c", 0, ref End));
+		Assert.Equal(21, End);
+		Assert.False(Utils.IsTagOpen("<b>ab</b>", 0, ref End));
+	}
+
+	[Fact]
+	public void DecryptFileTakesTheDataNameAndReadsBackWhatDumpToWrote()
+	{
+		string Root = Directory.CreateTempSubdirectory("agt").FullName;
+		var Cases = new Dictionary<string, string> { { "Plot_Data_Xls_3={\nx\n", "Plot__3" }, { "I18n_Data_Xls={\n", "I18n__0" }, { "Other={\n", "" } };
+		foreach (var Case in Cases)
+		{
+			Utils.DumpTo(Root + "\\a.lua", true, Utils.StringToByte(Case.Key));
+			byte[] Buffer = new byte[0];
+			string Name = "";
+			Utils.DecryptFile(Root, "a.lua", ref Buffer, ref Name);
+			Assert.Equal(Case.Value, Name);
+			Assert.Equal(Case.Key, Utils.ByteToString(Buffer));
+		}
+	}
+}
+
+public class SheetTests
+{
+	[Fact]
+	public void LoadSheetReadsBackWhatDumpWrote()
+	{
+		string Root = Directory.CreateTempSubdirectory("agt").FullName;
+		File.WriteAllText(Root + "/s.csv", "Confirmed, Key, Source, KOR\nO,\"k\",\"a,b\nc\",\"it's\"\n");
+		var Sheet = new PlotContentSheet(Root + "/s.csv", Root + "/v.tsv");
+		Sheet.Dump(Root + "/s.csv");
+		Sheet = new PlotContentSheet(Root + "/s.csv", Root + "/v.tsv");
+
+		var Row = Assert.Single(Sheet.Sheet).Value;
+		Assert.True(Row.bConfirm);
+		Assert.Equal("a,b\nc", Row.Src);
+		Assert.Equal("it\\'s", Row.KOR);
+	}
+
+	[Fact]
+	public void LoadValidationTextSortsBySource()
+	{
+		string Root = Directory.CreateTempSubdirectory("agt").FullName;
+		File.WriteAllText(Root + "/v.tsv", "나\t2\n가\t1\n");
+		Sheet<PlotNameSheetRowData>.LoadValidationText(Root + "/v.tsv", out var Texts);
+		Assert.Equal(new[] { "가", "나" }, System.Array.ConvertAll(Texts, Text => Text.Src));
+	}
+
+	static string Validate(string KOR, bool bConfirm = false)
+	{
+		var Rows = new Dictionary<string, PlotNameSheetRowData> { { "k", new PlotNameSheetRowData { KOR = KOR, bConfirm = bConfirm } } };
+		var Glossary = new[] { new ValidationText("사과", "사람"), new ValidationText("세계", "월드"), new ValidationText("수박", "과자") };
+		Sheet<PlotNameSheetRowData>.ValidateSheet(ref Rows, Glossary);
+		return Rows["k"].KOR;
+	}
+
+	[Fact]
+	public void ValidateSheetReplacesWordsAndSwitchesTheParticle()
+	{
+		Assert.Equal("월드 평화", Validate("세계 평화"));
+		Assert.Equal("사람을 먹고 사람이 온다", Validate("사과를 먹고 사과가 온다"));
+		Assert.Equal("과자와 과자로", Validate("수박과 수박으로"));
+	}
+
+	[Fact]
+	public void ValidateSheetLeavesConfirmedRowsAlone()
+	{
+		Assert.Equal("세계 평화", Validate("세계 평화", true));
+	}
+}
