@@ -106,11 +106,11 @@ namespace ArteryGearTranslator
         /// </summary>
         static public bool EqualString(string Src, string ToCheck, bool bCaseSensitive = false)
         {
+            if (Src.Length == 0 && ToCheck.Length == 0)
+                return true;
+
             if (Src.Length != ToCheck.Length)
                 return false;
-
-            if (Src.Length == 0)
-                return true;
 
             for (var i = 0; i < Src.Length && i < ToCheck.Length; i++)
             {
