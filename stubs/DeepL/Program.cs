@@ -50,7 +50,7 @@ class Program
 
 		string Auth = Context.Request.Headers["Authorization"] ?? "";
 		string Json = "";
-		if (Context.Request.HttpMethod != "POST" || !Auth.StartsWith("DeepL-Auth-Key ") || Auth.Length == "DeepL-Auth-Key ".Length)
+		if (!Auth.StartsWith("DeepL-Auth-Key ") || Auth.Length == "DeepL-Auth-Key ".Length)
 		{
 			Context.Response.StatusCode = 403;
 		}
