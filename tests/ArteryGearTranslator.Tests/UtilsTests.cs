@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Xunit;
 
 namespace ArteryGearTranslator.Tests;
@@ -47,7 +46,7 @@ public class UtilsTests
 	[Fact]
 	public void DecryptFileTakesTheDataNameAndReadsBackWhatDumpToWrote()
 	{
-		string Root = Directory.CreateTempSubdirectory("agt").FullName;
+		string Root = new WorkFolder().Root;
 		var Cases = new Dictionary<string, string> { { "Plot_Data_Xls_3={\nx\n", "Plot__3" }, { "I18n_Data_Xls={\n", "I18n__0" }, { "Other={\n", "" } };
 		foreach (var Case in Cases)
 		{
@@ -66,11 +65,11 @@ public class SheetTests
 	[Fact]
 	public void LoadSheetReadsBackWhatDumpWrote()
 	{
-		string Root = Directory.CreateTempSubdirectory("agt").FullName;
-		File.WriteAllText(Root + "/s.csv", "Confirmed, Key, Source, KOR\nO,\"k\",\"a,b\nc\",\"it's\"\n");
-		var Sheet = new PlotContentSheet(Root + "/s.csv", Root + "/v.tsv");
-		Sheet.Dump(Root + "/s.csv");
-		Sheet = new PlotContentSheet(Root + "/s.csv", Root + "/v.tsv");
+		var Work = new WorkFolder();
+		Work.Write("s.csv", "Confirmed, Key, Source, KOR\nO,\"k\",\"a,b\nc\",\"it's\"\n");
+		var Sheet = new PlotContentSheet(Work.PathOf("s.csv"), Work.PathOf("v.tsv"));
+		Sheet.Dump(Work.PathOf("s.csv"));
+		Sheet = new PlotContentSheet(Work.PathOf("s.csv"), Work.PathOf("v.tsv"));
 
 		var Row = Assert.Single(Sheet.Sheet).Value;
 		Assert.True(Row.bConfirm);
@@ -81,9 +80,9 @@ public class SheetTests
 	[Fact]
 	public void LoadValidationTextSortsBySource()
 	{
-		string Root = Directory.CreateTempSubdirectory("agt").FullName;
-		File.WriteAllText(Root + "/v.tsv", "나\t2\n가\t1\n");
-		Sheet<PlotNameSheetRowData>.LoadValidationText(Root + "/v.tsv", out var Texts);
+		var Work = new WorkFolder();
+		Work.Write("v.tsv", "나\t2\n가\t1\n");
+		Sheet<PlotNameSheetRowData>.LoadValidationText(Work.PathOf("v.tsv"), out var Texts);
 		Assert.Equal(new[] { "가", "나" }, System.Array.ConvertAll(Texts, Text => Text.Src));
 	}
 
