@@ -16,7 +16,7 @@ namespace ArteryGearTranslator
         public bool bDecrypted;
         byte[] BufferStream;
 
-        public string DataName;
+        public string DataName = "";
 
         public I18nFileData()
         {

@@ -169,7 +169,7 @@ namespace ArteryGearTranslator
         public string FileName;
         public bool bDecrypted;
         public byte[] BufferStream;
-        public string DataName;
+        public string DataName = "";
         /// <summary>
         /// Decrypts only once; bDecrypted keeps repeated calls from decrypting again.
         /// </summary>

@@ -58,6 +58,22 @@ public class UtilsTests
 			Assert.Equal(Case.Key, Utils.ByteToString(Buffer));
 		}
 	}
+
+	[Fact]
+	public void LoaderSheetsDropAMissingFileAndRewriteTheLoaderWithoutIt()
+	{
+		var Work = new WorkFolder();
+		Work.Write("Source/CN/i18n_1.lua", "I18n_Data_Xls_1={\n}\n");
+		Work.Write("Source/CN/plot_1.lua", "Plot_Data_Xls_1={\n}\n");
+		Work.Write("i18n.txt", "i18n_1.lua\nmissing.lua\n");
+		Work.Write("plot.txt", "plot_1.lua\nmissing.lua\n");
+		var I18n = new I18nRawSheet(Work.PathOf("i18n.txt"), Work.PathOf("Source/CN"));
+		var Plot = new PlotRawSheet(Work.PathOf("plot.txt"), Work.PathOf("Source/CN"));
+		Assert.Equal("i18n_1.lua", Assert.Single(I18n.Files).FileName);
+		Assert.Equal("plot_1.lua", Assert.Single(Plot.Files).FileName);
+		Assert.Equal("i18n_1.lua\n", Work.Read("i18n.txt"));
+		Assert.Equal("plot_1.lua\n", Work.Read("plot.txt"));
+	}
 }
 
 public class SheetTests
