@@ -19,8 +19,8 @@ namespace ArteryGearTranslator
     {
         /// <summary>
         /// Reads tab-separated Src and Dst pairs, one per line, with CR dropped. The array is
-        /// sorted by Src so that callers can stop scanning once the current character sorts below
-        /// an entry's first character.
+        /// sorted by character code from each Src's first matched character, so that callers can
+        /// stop scanning once the current character sorts below it.
         /// </summary>
         static public void LoadValidationText(string ValidationTextFileName, out ValidationText[] ValidationTextData)
         {
@@ -43,7 +43,16 @@ namespace ArteryGearTranslator
             }
             File.Close();
 
-            Array.Sort(ValidationTextData, (A,B) => { return A.Src.CompareTo(B.Src); });
+            Array.Sort(ValidationTextData, (A,B) => { return string.CompareOrdinal(A.Src, FirstMatched(A.Src), B.Src, FirstMatched(B.Src), int.MaxValue); });
+        }
+
+        /// <summary>
+        /// The index of the first character that Src matches in the text: 1 past the '\\' that
+        /// marks a word-start entry, else 0.
+        /// </summary>
+        static int FirstMatched(string Src)
+        {
+            return Src.Length > 1 && Src[0] == '\\' ? 1 : 0;
         }
 
         /// <summary>
@@ -76,12 +85,13 @@ namespace ArteryGearTranslator
                     {
                         foreach (var Word in ValidationTextData)
                         {
+                            int First = FirstMatched(Word.Src);
                             // This early exit depends on the Src ordering set up by
                             // LoadValidationText.
-                            if (strBuilder[iSrcOffset] < Word.Src[0])
+                            if (strBuilder[iSrcOffset] < Word.Src[First])
                                 break;
 
-                            if (strBuilder[iSrcOffset] != Word.Src[0])
+                            if (strBuilder[iSrcOffset] != Word.Src[First])
                                 continue;
 
                             bool isSpecialCase = Word.Src[0] == '\\';
@@ -117,7 +127,8 @@ namespace ArteryGearTranslator
                             {
                                 //Check Has Footer each Particle
                                 var isFooterWork = (LastWordValue - 0xAC00u) % 28 != 0;
-                                var isDetFooterWork = (LastWordDstValue - 0xAC00u) % 28 != 0;
+                                // A Dst that does not end in Hangul keeps the particle as it is.
+                                var isDetFooterWork = LastWordDstValue >= 0xAC00 && LastWordDstValue < 0xD7B0 ? (LastWordDstValue - 0xAC00u) % 28 != 0 : isFooterWork;
 
                                 // When Src and Dst differ in final consonant, the following
                                 // particle is switched to the matching form, so the particle
@@ -167,15 +178,14 @@ namespace ArteryGearTranslator
                                     }
 
                                     if (isWorkCase)
-                                        continue;
+                                        break;
                                 }
                             }
 
-                            // When no particle form matched, the plain glossary entry is used. For
-                            // special-case entries the length is reduced by one because
-                            // SizeToReplace was measured against the pattern without its leading
-                            // '\\'.
-                            Utils.ReplaceStr(ref strBuilder, iSrcOffset, Word.Dst, SizeToReplace - (isSpecialCase ? 1 : 0));
+                            // When no particle form matched, the plain glossary entry is used.
+                            // SizeToReplace counts the text characters matched, which for
+                            // special-case entries leave out the leading '\\'.
+                            Utils.ReplaceStr(ref strBuilder, iSrcOffset, Word.Dst, SizeToReplace);
                             iSrcOffset += Word.Dst.Length - 1;
                             bHasOverded = true;
                             break;
@@ -198,6 +208,7 @@ namespace ArteryGearTranslator
             var File = new FileStream(TranslateSheetFileName, FileMode.OpenOrCreate);
             if (Utils.IsEOF(File))
             {
+                File.Close();
                 return;
             }
 
@@ -230,11 +241,12 @@ namespace ArteryGearTranslator
 
                         if (IsDontRead2)
                         {
-                            // A quote straight after a quote is kept as a literal quote character.
-                            if (byteRead != 0x22)
-                                IsDontRead2 = false;
-                            else
+                            // A quote straight after a closing quote is kept as a literal quote
+                            // character, and the field stays quoted.
+                            IsDontRead2 = false;
+                            if (byteRead == 0x22 && !IsDontRead)
                             {
+                                IsDontRead = true;
                                 val.PushByte(byteRead, tempIter);
                                 continue;
                             }

@@ -94,6 +94,15 @@ public class SheetTests
 	}
 
 	[Fact]
+	public void LoadSheetReadsEmptyAndDoubledQuotes()
+	{
+		var Work = new WorkFolder();
+		Work.Write("s.csv", "Confirmed, Key, Source, KOR\n,\"1\",\"\",\"a\"\n,\"2\",\"say \"\"hi, you\"\"\",\"b\"\n");
+		var Sheet = new PlotContentSheet(Work.PathOf("s.csv"), Work.PathOf("v.tsv"));
+		Assert.Equal(new[] { "", "a", "say \"hi, you\"", "b" }, new[] { Sheet.Sheet["1"].Src, Sheet.Sheet["1"].KOR, Sheet.Sheet["2"].Src, Sheet.Sheet["2"].KOR });
+	}
+
+	[Fact]
 	public void LoadValidationTextSortsBySource()
 	{
 		var Work = new WorkFolder();
@@ -116,6 +125,17 @@ public class SheetTests
 		Assert.Equal("월드 평화", Validate("세계 평화"));
 		Assert.Equal("사람을 먹고 사람이 온다", Validate("사과를 먹고 사과가 온다"));
 		Assert.Equal("과자와 과자로", Validate("수박과 수박으로"));
+	}
+
+	[Fact]
+	public void ValidateSheetTakesWordStartEntriesInCodeOrderAndEachPositionOnce()
+	{
+		var Work = new WorkFolder();
+		Work.Write("v.tsv", "~\tx\na\tb\n\\세계\t월드\n사과\t사람\n을\t를\n");
+		Sheet<PlotNameSheetRowData>.LoadValidationText(Work.PathOf("v.tsv"), out var Glossary);
+		var Rows = new Dictionary<string, PlotNameSheetRowData> { { "k", new PlotNameSheetRowData { KOR = "a 세계 신세계 사과를" } } };
+		Sheet<PlotNameSheetRowData>.ValidateSheet(ref Rows, Glossary);
+		Assert.Equal("b 월드 신세계 사람을", Rows["k"].KOR);
 	}
 
 	[Fact]
