@@ -109,7 +109,7 @@ class TranslateKorean
 			{
 				// Remove ><
 				Sb.Remove((Sb.Length - 1), 1);
-				Sb.Remove(0, 1);
+				Sb.Remove(Sb[0] == '#' ? 1 : 0, 1);
 				NeedTranslate = true;
 			}
 			if (NeedTranslate == false)
@@ -142,6 +142,7 @@ class TranslateKorean
 					// Pulls the text field out of the raw JSON reply; a reply without it throws
 					// and is caught below.
 					string DataAreaOnly = Result.Split("text\":\"")[1].Split("\"}]}")[0];
+					int TranslatedStart = EscapeStr.Length;
 
 					// Mutate translated string.
 					bool HasQuote = false;
@@ -270,7 +271,6 @@ class TranslateKorean
 									{
 										if (EscapeStr[j] == '}')
 										{
-											EscapeStr.Insert(j, '}');
 											i = j - 1;
 											break;
 										}
@@ -288,7 +288,7 @@ class TranslateKorean
 
 					if (EscapeBraket)
 					{
-						EscapeStr.Insert(0, '〈');
+						EscapeStr.Insert(TranslatedStart, '〈');
 						EscapeStr.Append('〉');
 					}
 				}

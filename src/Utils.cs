@@ -75,8 +75,7 @@ namespace ArteryGearTranslator
         }
         /// <summary>
         /// A '#' in ToCheck matches any byte. Case folding compares offsets from 'A' and 'a', so
-        /// 'B' matches 'b'. Src must have at least one byte past SrcOffset and ToCheck must be
-        /// non-empty, or the final index throws.
+        /// 'B' matches 'b'; only ASCII letters fold. All of ToCheck must lie within Src.
         /// </summary>
         static public bool EqualBytes(byte[] Src, int SrcOffset, byte[] ToCheck, bool bCaseSensitive = false)
         {
@@ -90,15 +89,13 @@ namespace ArteryGearTranslator
                         return false;
                     else
                     {
-                        if (Src[SrcOffset + i] - 'A' != ToCheck[i] - 'a' && Src[SrcOffset + i] - 'a' != ToCheck[i] - 'A')
+                        if (!char.IsAsciiLetter((char)Src[SrcOffset + i]) || (Src[SrcOffset + i] - 'A' != ToCheck[i] - 'a' && Src[SrcOffset + i] - 'a' != ToCheck[i] - 'A'))
                             return false;
                     }
                 }
             }
 
-            // After the loop, the first byte is compared exactly, so a case-folded or '#' match at
-            // position 0 still returns false.
-            return Src[SrcOffset] == ToCheck[0];
+            return SrcOffset + ToCheck.Length <= Src.Length;
         }
         /// <summary>
         /// Strings of different lengths are not equal. '#' in ToCheck matches any character
@@ -120,7 +117,7 @@ namespace ArteryGearTranslator
                         return false;
                     else
                     {
-                        if (Src[i] - 'A' != ToCheck[i] - 'a' && Src[i] - 'a' != ToCheck[i] - 'A')
+                        if (!char.IsAsciiLetter(Src[i]) || (Src[i] - 'A' != ToCheck[i] - 'a' && Src[i] - 'a' != ToCheck[i] - 'A'))
                             return false;
                     }
                 }
@@ -131,7 +128,7 @@ namespace ArteryGearTranslator
                 if (bCaseSensitive)
                     return false;
                 else
-                    return Src[0] - 'A' == ToCheck[0] - 'a' || Src[0] - 'a' == ToCheck[0] - 'A';
+                    return char.IsAsciiLetter(Src[0]) && (Src[0] - 'A' == ToCheck[0] - 'a' || Src[0] - 'a' == ToCheck[0] - 'A');
             }
 
             return true;
@@ -235,12 +232,12 @@ namespace ArteryGearTranslator
         }
 
         /// <summary>
-        /// Returns the first index of ToFind, or -1. The bound is strict, so a match ending on the
-        /// last character of Src is not found; "xab" does not contain "ab" by this test.
+        /// Returns the first index of ToFind, or -1. Unless bCaseSensitive, ASCII letters match
+        /// either case.
         /// </summary>
         static public int Contains(string Src, string ToFind, bool bCaseSensitive = false)
         {
-            for (var iSrcOffset = 0; iSrcOffset < (Src.Length - ToFind.Length); iSrcOffset++)
+            for (var iSrcOffset = 0; iSrcOffset <= (Src.Length - ToFind.Length); iSrcOffset++)
             {
                 var bResult = true;
                 for (var i = 0; i < ToFind.Length; i++)
@@ -254,7 +251,7 @@ namespace ArteryGearTranslator
                         }
                         else
                         {
-                            if (Src[iSrcOffset + i] - 'A' != ToFind[i] - 'a' && Src[iSrcOffset + i] - 'a' != ToFind[i] - 'A')
+                            if (!char.IsAsciiLetter(Src[iSrcOffset + i]) || (Src[iSrcOffset + i] - 'A' != ToFind[i] - 'a' && Src[iSrcOffset + i] - 'a' != ToFind[i] - 'A'))
                             {
                                 bResult = false;
                                 break;
@@ -337,10 +334,9 @@ namespace ArteryGearTranslator
                             if (!bCheckedDataName)
                             {
                                 // Name search gives up after about seven lines without a match,
-                                // but decryption of the rest still continues, since only the loop
-                                // is broken.
+                                // while decryption of the rest still continues.
                                 if (LoopCheck++ > 5)
-                                    break;
+                                    bCheckedDataName = true;
                             }
                         }
                     }
@@ -456,6 +452,8 @@ namespace ArteryGearTranslator
             }
             else
             {
+                // A closing tag cut off before its '>' runs to the end of the text.
+                EndIndex = InText.Length;
                 for (; i < InText.Length; i++)
                 {
                     if (InText[i] == '>')

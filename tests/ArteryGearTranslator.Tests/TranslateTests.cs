@@ -28,6 +28,13 @@ public class TranslateTests
 	}
 
 	[Fact]
+	public void TagTextIsWrappedWhereItStandsAndOnlyADroppedBraceIsRestored()
+	{
+		Assert.Equal("용사〈마왕〉", Translate("勇者<魔王>"));
+		Assert.Equal("{0}검{1}건", Translate("{0}剑{1}件"));
+	}
+
+	[Fact]
 	public void AFailedServiceLeavesAnEmptyResult()
 	{
 		Environment.SetEnvironmentVariable("DEEPL_API_URL", "http://127.0.0.1:9/v2/translate");

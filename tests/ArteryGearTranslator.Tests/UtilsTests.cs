@@ -40,6 +40,8 @@ public class UtilsTests
 		Assert.Equal(10, End);
 		Assert.True(Utils.IsTagOpen("<color=red>ab</color>c", 0, ref End));
 		Assert.Equal(21, End);
+		Assert.True(Utils.IsTagOpen("<color=red>ab</color", 0, ref End));
+		Assert.Equal(20, End);
 		Assert.False(Utils.IsTagOpen("<b>ab</b>", 0, ref End));
 	}
 
