@@ -36,13 +36,11 @@ namespace ArteryGearTranslator
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = data.Length;
             request.Timeout = 30000;
-            // The body is written before the try block, so a failure while connecting or writing
-            // is thrown to the caller instead of becoming "Error".
-            Stream stream = request.GetRequestStream();
-            stream.Write(data, 0, data.Length);
-            stream.Close();
             try
             {
+                Stream stream = request.GetRequestStream();
+                stream.Write(data, 0, data.Length);
+                stream.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 if (response.StatusCode == HttpStatusCode.BadRequest ||
                 response.StatusCode == HttpStatusCode.InternalServerError)
@@ -62,8 +60,15 @@ namespace ArteryGearTranslator
                 // WebException, so it escapes this method.
                 return result.Split(deepLResult)[1].Split('"')[0];
             }
-            catch (WebException)
+            catch (WebException ex)
             {
+                // An error status arrives here, with its response on the exception.
+                HttpWebResponse res = (HttpWebResponse)ex.Response;
+                if (res != null && (res.StatusCode == HttpStatusCode.BadRequest ||
+                res.StatusCode == HttpStatusCode.InternalServerError))
+                {
+                    return "Limited";
+                }
                 return "Error";
             }
 
@@ -89,11 +94,11 @@ namespace ArteryGearTranslator
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = data.Length;
             request.Timeout = 30000;
-            Stream stream = request.GetRequestStream();
-            stream.Write(data, 0, data.Length);
-            stream.Close();
             try
             {
+                Stream stream = request.GetRequestStream();
+                stream.Write(data, 0, data.Length);
+                stream.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 if (response.StatusCode == HttpStatusCode.BadRequest ||
                 response.StatusCode == HttpStatusCode.InternalServerError)

@@ -168,11 +168,12 @@ namespace ArteryGearTranslator
                             }
                         }
 
-                        // newRow.KOR is always empty here, since it is never assigned above, so a
-                        // new row always takes the else branch and is queued for translation.
-                        if (newRow.KOR.Length > 0 && !newRow.bIsNotKor_ServiceKorean)
+                        // Service Korean that passed the check becomes KOR; otherwise the row is
+                        // queued for translation.
+                        if (newRow.KOR_Service.Length > 0 && !newRow.bIsNotKor_ServiceKorean)
                         {
                             newRow.LangType = ELangType.KOR;
+                            newRow.KOR = newRow.KOR_Service;
                             newRow.bNeedTranslate = false;
                         }
                         else
@@ -393,8 +394,7 @@ namespace ArteryGearTranslator
         }
 
         /// <summary>
-        /// Writes the sheet as CSV. Fields are quoted, but embedded quotes are not escaped, so a
-        /// value containing '"' breaks the column layout.
+        /// Writes the sheet as CSV. Fields are quoted, with embedded quotes doubled.
         /// </summary>
         public void Dump(string TranslateSheetFileName)
         {
@@ -443,7 +443,7 @@ namespace ArteryGearTranslator
                     if (j.Value.KOR.Length > 0)
                     {
                         TranslateSheetFile.Write(Utils.StringToByte("\""));
-                        TranslateSheetFile.Write(Utils.StringToByte(j.Value.KOR));
+                        TranslateSheetFile.Write(Utils.StringToByte(Utils.EscapeQuote(j.Value.KOR)));
                         TranslateSheetFile.Write(Utils.StringToByte("\""));
                     }
                     TranslateSheetFile.Write(Utils.StringToByte(","));
@@ -451,7 +451,7 @@ namespace ArteryGearTranslator
                     if (j.Value.CN.Length > 0)
                     {
                         TranslateSheetFile.Write(Utils.StringToByte("\""));
-                        TranslateSheetFile.Write(Utils.StringToByte(j.Value.CN));
+                        TranslateSheetFile.Write(Utils.StringToByte(Utils.EscapeQuote(j.Value.CN)));
                         TranslateSheetFile.Write(Utils.StringToByte("\""));
                     }
                     TranslateSheetFile.Write(Utils.StringToByte(","));
@@ -459,7 +459,7 @@ namespace ArteryGearTranslator
                     if (j.Value.JAP.Length > 0)
                     {
                         TranslateSheetFile.Write(Utils.StringToByte("\""));
-                        TranslateSheetFile.Write(Utils.StringToByte(j.Value.JAP));
+                        TranslateSheetFile.Write(Utils.StringToByte(Utils.EscapeQuote(j.Value.JAP)));
                         TranslateSheetFile.Write(Utils.StringToByte("\""));
                     }
                     TranslateSheetFile.Write(Utils.StringToByte(","));
@@ -467,7 +467,7 @@ namespace ArteryGearTranslator
                     if (j.Value.KOR_Service.Length > 0)
                     {
                         TranslateSheetFile.Write(Utils.StringToByte("\""));
-                        TranslateSheetFile.Write(Utils.StringToByte(j.Value.KOR_Service));
+                        TranslateSheetFile.Write(Utils.StringToByte(Utils.EscapeQuote(j.Value.KOR_Service)));
                         TranslateSheetFile.Write(Utils.StringToByte("\""));
                     }
                     TranslateSheetFile.Write(Utils.StringToByte(","));
@@ -502,10 +502,10 @@ namespace ArteryGearTranslator
                 while (!Utils.IsEOF(fileStream))
                 {
                     ValidationText pair = new ValidationText();
-                    // Each overwrite line is "key<TAB>text". A repeated key makes Add throw.
+                    // Each overwrite line is "key<TAB>text". A repeated key keeps its last text.
                     pair.Src = Utils.GetLine(ref fileStream, (byte)'\t', (byte)'\r');
                     pair.Dst = Utils.GetLine(ref fileStream, (byte)'\n', (byte)'\r');
-                    OverwriteMap.Add(pair.Src, pair.Dst);
+                    OverwriteMap[pair.Src] = pair.Dst;
                 }
                 fileStream.Close();
             }

@@ -216,7 +216,7 @@ class PlotContentSheet
 	}
 
 	/// <summary>
-	/// Writes CSV with quoted, non-empty cells; quotes inside the text are not escaped.
+	/// Writes CSV with quoted, non-empty cells; quotes inside the text are doubled.
 	/// </summary>
 	public void Dump(string TranslateSheetFileName)
 	{
@@ -240,14 +240,14 @@ class PlotContentSheet
 			if (It.Value.Src.Length > 0)
 			{
 				file.WriteByte(Utils.QUOTE);
-				file.Write(Utils.StringToByte(It.Value.Src));
+				file.Write(Utils.StringToByte(Utils.EscapeQuote(It.Value.Src)));
 				file.WriteByte(Utils.QUOTE);
 			}
 			file.WriteByte(Utils.COMMA);
 			if (It.Value.KOR.Length > 0)
 			{
 				file.WriteByte(Utils.QUOTE);
-				file.Write(Utils.StringToByte(It.Value.KOR));
+				file.Write(Utils.StringToByte(Utils.EscapeQuote(It.Value.KOR)));
 				file.WriteByte(Utils.QUOTE);
 			}
 			file.WriteByte(Utils.NEXTLINE);

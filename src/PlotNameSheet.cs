@@ -165,14 +165,14 @@ namespace ArteryGearTranslator
                 if (KeyData.Value.Src.Length > 0)
                 {
                     NameTranslateWriter.WriteByte((byte)'\"');
-                    NameTranslateWriter.Write(Utils.StringToByte(KeyData.Value.Src));
+                    NameTranslateWriter.Write(Utils.StringToByte(Utils.EscapeQuote(KeyData.Value.Src)));
                     NameTranslateWriter.WriteByte((byte)'\"');
                 }
                 NameTranslateWriter.WriteByte((byte)',');
                 if (KeyData.Value.KOR.Length > 0)
                 {
                     NameTranslateWriter.WriteByte((byte)'\"');
-                    NameTranslateWriter.Write(Utils.StringToByte(KeyData.Value.KOR));
+                    NameTranslateWriter.Write(Utils.StringToByte(Utils.EscapeQuote(KeyData.Value.KOR)));
                     NameTranslateWriter.WriteByte((byte)'\"');
                 }
                 NameTranslateWriter.WriteByte((byte)'\n');

@@ -38,11 +38,11 @@ namespace ArteryGearTranslator
             string Path_ReleasePath = args[8];
             Dictionary<string, bool> EnhancedText = new Dictionary<string, bool>();
 
-            // OpenOrCreate treats a missing list as empty. Duplicate lines make Add throw.
+            // OpenOrCreate treats a missing list as empty. A repeated line is kept once.
             FileStream EmhancedTextReader = new FileStream(Path_EmhancedText, FileMode.OpenOrCreate);
             while (!Utils.IsEOF(EmhancedTextReader))
             {
-                EnhancedText.Add(Utils.GetLine(ref EmhancedTextReader, (byte)'\n', (byte)'\r'), true);
+                EnhancedText[Utils.GetLine(ref EmhancedTextReader, (byte)'\n', (byte)'\r')] = true;
             }
             EmhancedTextReader.Close();
 

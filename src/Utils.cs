@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 namespace ArteryGearTranslator
 {
     class Utils
@@ -207,6 +208,15 @@ namespace ArteryGearTranslator
             return FirstLetter;
         }
         
+        /// <summary>
+        /// Doubles each quote that no backslash escapes, so that Sheet.LoadSheet reads the cell
+        /// back as it was.
+        /// </summary>
+        static public string EscapeQuote(string Text)
+        {
+            return Regex.Replace(Text, "(?<!\\\\)\"", "\"\"");
+        }
+
         static public string ErrorString = "(Err)";
         public const byte O = (byte)'O';
         public const byte COMMA = (byte)',';

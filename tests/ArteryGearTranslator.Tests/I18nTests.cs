@@ -141,18 +141,21 @@ public class I18nTests
 	}
 
 	[Fact]
-	public void ANewRowIsAlwaysQueued()
+	public void ANewRowTakesCheckedServiceKoreanElseIsQueued()
 	{
 		var Sheet = Check("", new Dictionary<string, I18nLanguageData>
 		{
 			{ "a", new I18nLanguageData { CN = "剑", KOR = "검" } },
 			{ "b", new I18nLanguageData { CN = "剑", JAP = "剣" } },
+			{ "c", new I18nLanguageData { CN = "剑", KOR = "剣" } },
 		});
-		Assert.True(Sheet.Sheet["a"].bNeedTranslate);
-		Assert.Equal(ELangType.CN, Sheet.Sheet["a"].LangType);
-		Assert.Equal("", Sheet.Sheet["a"].KOR);
+		Assert.False(Sheet.Sheet["a"].bNeedTranslate);
+		Assert.Equal(ELangType.KOR, Sheet.Sheet["a"].LangType);
+		Assert.Equal("검", Sheet.Sheet["a"].KOR);
 		Assert.True(Sheet.Sheet["b"].bNeedTranslate);
 		Assert.Equal(ELangType.JAP, Sheet.Sheet["b"].LangType);
+		Assert.True(Sheet.Sheet["c"].bNeedTranslate);
+		Assert.Equal(ELangType.CN, Sheet.Sheet["c"].LangType);
 	}
 
 	[Fact]
