@@ -223,7 +223,7 @@ namespace ArteryGearTranslator
         /// Collects the untranslated pieces by source language and translates them in batches of
         /// _MassTranslate. It then rebuilds each row's KOR from the translated pieces.
         /// </summary>
-        public void Tranlsate()
+        public void Translate()
         {
             Dictionary<string, string> TextToTranslate = new Dictionary<string, string>();
             Dictionary<string, string> TextToTranslate_JP = new Dictionary<string, string>();

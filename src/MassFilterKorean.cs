@@ -40,7 +40,7 @@ class MassFilterKorean
 				bool IsKor = false;
 				if (text.Length > 0)
 				{
-					FilterkKoreanSingleTask(text, ref IsKor);
+					FilterKoreanSingleTask(text, ref IsKor);
 				}
 				lock (lockObject)
 				{
@@ -119,7 +119,7 @@ class MassFilterKorean
 			}
 		}
 	}
-	void FilterkKoreanSingleTask(string Text, ref bool IsKorean)
+	void FilterKoreanSingleTask(string Text, ref bool IsKorean)
 	{
 		// http API request seperated by '\n' or '\\n'
 		int LengthCounter = 0;

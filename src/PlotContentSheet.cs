@@ -121,7 +121,7 @@ class PlotContentSheet
 		}
 	}
 	// Collect all unique strings first, then translate them in batches
-	public void Tranlsate(ELangType LangType)
+	public void Translate(ELangType LangType)
 	{
 		Dictionary<string, string> CollectedStr = new Dictionary<string, string>();
 

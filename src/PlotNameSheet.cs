@@ -39,7 +39,7 @@ namespace ArteryGearTranslator
         /// Fills empty KOR cells: ASCII-only sources are copied unchanged, the rest are sent to
         /// TranslateKorean in batches of up to 25.
         /// </summary>
-        public void Tranlsate(ELangType LangType)
+        public void Translate(ELangType LangType)
         {
             Dictionary<string, string> Sentencies = new Dictionary<string, string>();
             int Var = 0;
@@ -176,7 +176,7 @@ namespace ArteryGearTranslator
                     NameTranslateWriter.WriteByte((byte)'\"');
                 }
                 NameTranslateWriter.WriteByte((byte)'\n');
-                // Same integer-percent throttling as in Tranlsate.
+                // Same integer-percent throttling as in Translate.
                 if ((((++VarCurrent) * 100 / Sheet.Count) != Var))
                 {
                     Var = VarCurrent * 100 / Sheet.Count;

@@ -58,7 +58,7 @@ namespace ArteryGearTranslator
             I18nRawSumSheet SumSheet = new I18nRawSumSheet(CN_RawSheet, JAP_RawSheet, KOR_RawSheet);
             I18nSheet TranslateSheet = new I18nSheet(Path_TranslateSheetFileName, Path_ValidationTextFileName);
             TranslateSheet.CheckNeedTranslate(ref SumSheet.SumSheet);
-            TranslateSheet.Tranlsate();
+            TranslateSheet.Translate();
             TranslateSheet.ValidateText();
             TranslateSheet.Dump(Path_TranslateSheetFileName);
             // Only the CN output receives the release path; JAP and TW get an empty one.
@@ -103,19 +103,19 @@ namespace ArteryGearTranslator
 
             CNContentsSheet = new PlotContentSheet(Path_PlotContentSheets, Path_ValidationTextFile);
             CNContentsSheet.CheckNeedTranslate(CNDatas);
-            CNContentsSheet.Tranlsate(ELangType.CN);
+            CNContentsSheet.Translate(ELangType.CN);
             CNContentsSheet.ValidateText();
             CNContentsSheet.Dump(Path_PlotContentSheets);
 
             CNNameSheet = new PlotNameSheet(Path_PlotNameSheets, Path_ValidationTextFile);
             CNNameSheet.CheckNeedTranslate(CNDatas);
-            CNNameSheet.Tranlsate(ELangType.CN);
+            CNNameSheet.Translate(ELangType.CN);
             CNNameSheet.ValidateText();
             CNNameSheet.Dump(Path_PlotNameSheets); 
 
             CNOptionSheet = new PlotOptionSheet(Path_PlotOptionSheets, Path_ValidationTextFile);
             CNOptionSheet.CheckNeedTranslate(CNDatas);
-            CNOptionSheet.Tranlsate(ELangType.CN);
+            CNOptionSheet.Translate(ELangType.CN);
             CNOptionSheet.ValidateText();
             CNOptionSheet.Dump(Path_PlotOptionSheets);
 
@@ -125,19 +125,19 @@ namespace ArteryGearTranslator
 
             JAPContentsSheet = new PlotContentSheet(Path_JAPPlotContentSheets, Path_ValidationTextFile);
             JAPContentsSheet.CheckNeedTranslate(JAPDatas);
-            JAPContentsSheet.Tranlsate(ELangType.JAP);
+            JAPContentsSheet.Translate(ELangType.JAP);
             JAPContentsSheet.ValidateText();
             JAPContentsSheet.Dump(Path_JAPPlotContentSheets);
 
             JAPNameSheet = new PlotNameSheet(Path_JAPPlotNameSheets, Path_ValidationTextFile);
             JAPNameSheet.CheckNeedTranslate(JAPDatas);
-            JAPNameSheet.Tranlsate(ELangType.JAP);
+            JAPNameSheet.Translate(ELangType.JAP);
             JAPNameSheet.ValidateText();
             JAPNameSheet.Dump(Path_JAPPlotNameSheets); 
 
             JAPOptionSheet = new PlotOptionSheet(Path_JAPPlotOptionSheets, Path_ValidationTextFile);
             JAPOptionSheet.CheckNeedTranslate(JAPDatas);
-            JAPOptionSheet.Tranlsate(ELangType.JAP);
+            JAPOptionSheet.Translate(ELangType.JAP);
             JAPOptionSheet.ValidateText();
             JAPOptionSheet.Dump(Path_JAPPlotOptionSheets); 
 

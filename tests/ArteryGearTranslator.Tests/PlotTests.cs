@@ -125,7 +125,7 @@ public class PlotTests
 		Assert.True(Sheet.Sheet["1"].bNeedTranslate);
 		Assert.False(Sheet.Sheet["2"].bNeedTranslate);
 
-		Sheet.Tranlsate(ELangType.CN);
+		Sheet.Translate(ELangType.CN);
 
 		Assert.Equal(new[] { "세계", "용사님", "OK" }, Sheet.Sheet.Values.Select(Row => Row.KOR));
 	}
@@ -138,7 +138,7 @@ public class PlotTests
 		var Raws = Raw(Work, "CN", Line(1, "张三", "", ",option1=\"是\",option2=\"否\"") + Line(2, "魔王", "") + Line(3, "Bob", ""));
 		var Names = new PlotNameSheet(Work.PathOf("name.csv"), Work.PathOf("validation.tsv"));
 		Names.CheckNeedTranslate(Raws);
-		Names.Tranlsate(ELangType.CN);
+		Names.Translate(ELangType.CN);
 		Assert.Equal(new[] { "장씨", "마왕", "Bob" }, Names.Sheet.Values.Select(Row => Row.KOR));
 
 		var Options = new PlotOptionSheet(Work.PathOf("option.csv"), Work.PathOf("validation.tsv"));
