@@ -34,17 +34,17 @@ namespace ArteryGearTranslator
             string Path_KORLocalizationFile = args[4];
             string Path_TranslateSheetFileName = args[5];
             string Path_ValidationTextFileName = args[6];
-            string Path_EmhancedText = args[7];
-            string Path_ReleasePath = args[8];
-            Dictionary<string, bool> EnhancedText = new Dictionary<string, bool>();
+            string Path_ExceptKeysFile = args[7];
+            string Path_OverwriteTextFile = args[8];
+            Dictionary<string, bool> ExceptKeys = new Dictionary<string, bool>();
 
             // OpenOrCreate treats a missing list as empty. A repeated line is kept once.
-            FileStream EmhancedTextReader = new FileStream(Path_EmhancedText, FileMode.OpenOrCreate);
-            while (!Utils.IsEOF(EmhancedTextReader))
+            FileStream ExceptKeysReader = new FileStream(Path_ExceptKeysFile, FileMode.OpenOrCreate);
+            while (!Utils.IsEOF(ExceptKeysReader))
             {
-                EnhancedText[Utils.GetLine(ref EmhancedTextReader, (byte)'\n', (byte)'\r')] = true;
+                ExceptKeys[Utils.GetLine(ref ExceptKeysReader, (byte)'\n', (byte)'\r')] = true;
             }
-            EmhancedTextReader.Close();
+            ExceptKeysReader.Close();
 
             Console.WriteLine("[ Extract KOR Text ]");
             I18nRawSheet KOR_RawSheet = new I18nRawSheet(Path_KORLocalizationFile, "Source\\KOR", false);
@@ -61,10 +61,10 @@ namespace ArteryGearTranslator
             TranslateSheet.Translate();
             TranslateSheet.ValidateText();
             TranslateSheet.Dump(Path_TranslateSheetFileName);
-            // Only the CN output receives the release path; JAP and TW get an empty one.
-            TranslateSheet.ApplySheet("Result\\CN", CN_RawSheet.Files, KOR_RawSheet, EnhancedText, Path_ReleasePath);
-            TranslateSheet.ApplySheet("Result\\JAP", JAP_RawSheet.Files, KOR_RawSheet, EnhancedText, "");
-            TranslateSheet.ApplySheet("Result\\TW", TW_RawSheet.Files, KOR_RawSheet, EnhancedText, "");
+            // Only the CN output receives the overwrite file; JAP and TW get an empty one.
+            TranslateSheet.ApplySheet("Result\\CN", CN_RawSheet.Files, KOR_RawSheet, ExceptKeys, Path_OverwriteTextFile);
+            TranslateSheet.ApplySheet("Result\\JAP", JAP_RawSheet.Files, KOR_RawSheet, ExceptKeys, "");
+            TranslateSheet.ApplySheet("Result\\TW", TW_RawSheet.Files, KOR_RawSheet, ExceptKeys, "");
             KOR_RawSheet.SaveFile("Result\\EN");
         }
         /// <summary>
@@ -73,11 +73,11 @@ namespace ArteryGearTranslator
         /// </summary>
         static void PlotTranslate(string[] args)
         {
-            string Path_RawPlotLoaderFile = args[12];
-            string Path_RawPlotSheetFile = args[13];
-            string Path_CNPlotDirectory = args[1];
-            string Path_JAPPlotDirectory = args[2];
-            string Path_TWPlotDirectory = args[11];
+            string Path_KORPlotLoaderFile = args[12];
+            string Path_KORCheckSheetFile = args[13];
+            string Path_CNPlotLoaderFile = args[1];
+            string Path_JAPPlotLoaderFile = args[2];
+            string Path_TWPlotLoaderFile = args[11];
             string Path_ValidationTextFile = args[3];
             string Path_PlotContentSheets = args[4];
             string Path_PlotNameSheets = args[5];
@@ -85,16 +85,16 @@ namespace ArteryGearTranslator
             string Path_JAPPlotContentSheets = args[7];
             string Path_JAPPlotNameSheets = args[8];
             string Path_JAPPlotOptionSheets = args[9];
-            string Path_PlotLangSheet = args[10];
+            string Path_ForceCNTextFile = args[10];
 
             // The Korean sheet must exist because it is opened with FileMode.Open; it is built
             // first and passed by ref to the language sheet.
-            KORPlotRawSheet KORDatas = new KORPlotRawSheet(Path_RawPlotLoaderFile, Path_RawPlotSheetFile, "Source\\KOR");
-            PlotRawSheet CNDatas = new PlotRawSheet(Path_CNPlotDirectory, "Source\\CN");
-            PlotRawSheet JAPDatas = new PlotRawSheet(Path_JAPPlotDirectory, "Source\\JAP");
-            PlotRawSheet TWDatas = new PlotRawSheet(Path_TWPlotDirectory, "Source\\TW");
+            KORPlotRawSheet KORDatas = new KORPlotRawSheet(Path_KORPlotLoaderFile, Path_KORCheckSheetFile, "Source\\KOR");
+            PlotRawSheet CNDatas = new PlotRawSheet(Path_CNPlotLoaderFile, "Source\\CN");
+            PlotRawSheet JAPDatas = new PlotRawSheet(Path_JAPPlotLoaderFile, "Source\\JAP");
+            PlotRawSheet TWDatas = new PlotRawSheet(Path_TWPlotLoaderFile, "Source\\TW");
             PlotLangSheet LangSelectSheet;
-            LangSelectSheet = new PlotLangSheet(CNDatas, JAPDatas, ref KORDatas, Path_PlotLangSheet, "PlotSelectSheet.tsv");
+            LangSelectSheet = new PlotLangSheet(CNDatas, JAPDatas, ref KORDatas, Path_ForceCNTextFile, "PlotSelectSheet.tsv");
             LangSelectSheet.Dump();
 
             PlotContentSheet CNContentsSheet;
