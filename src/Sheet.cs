@@ -37,7 +37,7 @@ namespace ArteryGearTranslator
                     break;
                 }
                                 
-                Text.Dst = Utils.GetLine(ref File, 0xA, 0xD);
+                Text.Dst = Utils.GetLine(ref File, Utils.NEXTLINE, 0xD);
                                 
                 Utils.AddElement<ValidationText>(ref ValidationTextData, Text);
             }
@@ -64,23 +64,23 @@ namespace ArteryGearTranslator
         {
             // The two arrays line up by index: forms after a final consonant and forms after a
             // vowel.
-            var ParticleKorea = new string[] { "이라면", "으로", "이다", "은", "이", "을", "과" };
-            var ParticleJap = new string[] { "라면", "로", "다", "는", "가", "를", "와" };
+            var ParticleAfterConsonant = new string[] { "이라면", "으로", "이다", "은", "이", "을", "과" };
+            var ParticleAfterVowel = new string[] { "라면", "로", "다", "는", "가", "를", "와" };
 
-            var mlint = 0;
-            var mlint2 = 0;
+            var RowCount = 0;
+            var Percent = 0;
             foreach (var KV in Sheet)
             {
-                if (mlint2 != (++mlint) * 100 / Sheet.Count)
+                if (Percent != (++RowCount) * 100 / Sheet.Count)
                 {
-                    mlint2 = (mlint * 100 / Sheet.Count);
-                    Console.Write("\r[ Validation Text : " + mlint2.ToString() + "% ]");
+                    Percent = (RowCount * 100 / Sheet.Count);
+                    Console.Write("\r[ Validation Text : " + Percent.ToString() + "% ]");
                 }
 
                 if (KV.Value.NeedValidate())
                 {
                     var strBuilder = new StringBuilder(KV.Value.GetKOR());
-                    bool bHasOverded = false;
+                    bool bReplaced = false;
                     for (var iSrcOffset = 0; iSrcOffset < strBuilder.Length; iSrcOffset++)
                     {
                         foreach (var Word in ValidationTextData)
@@ -94,12 +94,12 @@ namespace ArteryGearTranslator
                             if (strBuilder[iSrcOffset] != Word.Src[First])
                                 continue;
 
-                            bool isSpecialCase = Word.Src[0] == '\\';
+                            bool isWordStart = Word.Src[0] == '\\';
 
 
                             int SizeToReplace = 0;
                             bool bMatched = false;
-                            if (!isSpecialCase)
+                            if (!isWordStart)
                             {
                                 if (iSrcOffset + Word.Src.Length <= strBuilder.Length)
                                 {
@@ -125,40 +125,39 @@ namespace ArteryGearTranslator
                             // example, 0xAC01 gives remainder 1, which has one.
                             if (LastWordValue >= 0xAC00 && LastWordValue < 0xD7B0)
                             {
-                                //Check Has Footer each Particle
-                                var isFooterWork = (LastWordValue - 0xAC00u) % 28 != 0;
+                                var srcHasFinalConsonant = (LastWordValue - 0xAC00u) % 28 != 0;
                                 // A Dst that does not end in Hangul keeps the particle as it is.
-                                var isDetFooterWork = LastWordDstValue >= 0xAC00 && LastWordDstValue < 0xD7B0 ? (LastWordDstValue - 0xAC00u) % 28 != 0 : isFooterWork;
+                                var dstHasFinalConsonant = LastWordDstValue >= 0xAC00 && LastWordDstValue < 0xD7B0 ? (LastWordDstValue - 0xAC00u) % 28 != 0 : srcHasFinalConsonant;
 
                                 // When Src and Dst differ in final consonant, the following
                                 // particle is switched to the matching form, so the particle
                                 // agrees with the new word.
-                                if (isFooterWork != isDetFooterWork)
+                                if (srcHasFinalConsonant != dstHasFinalConsonant)
                                 {
-                                    bool isWorkCase = false;
-                                    for (int FX = 0; FX < 7; FX++)
+                                    bool isParticleReplaced = false;
+                                    for (int ParticleIndex = 0; ParticleIndex < ParticleAfterConsonant.Length; ParticleIndex++)
                                     {
                                         string newWord = Word.Src;
-                                        if (isFooterWork)
+                                        if (srcHasFinalConsonant)
                                         {
-                                            newWord += ParticleKorea[FX];
+                                            newWord += ParticleAfterConsonant[ParticleIndex];
                                         }
                                         else
                                         {
-                                            newWord += ParticleJap[FX];
+                                            newWord += ParticleAfterVowel[ParticleIndex];
                                         }
 
                                         string newDstWord = Word.Dst;
-                                        if (isDetFooterWork)
+                                        if (dstHasFinalConsonant)
                                         {
-                                            newDstWord += ParticleKorea[FX];
+                                            newDstWord += ParticleAfterConsonant[ParticleIndex];
                                         }
                                         else
                                         {
-                                            newDstWord += ParticleJap[FX];
+                                            newDstWord += ParticleAfterVowel[ParticleIndex];
                                         }
 
-                                        if (isSpecialCase)
+                                        if (isWordStart)
                                         {
                                             newWord = newWord.Remove(0, 1);
                                         }
@@ -170,28 +169,28 @@ namespace ArteryGearTranslator
                                             {
                                                 Utils.ReplaceStr(ref strBuilder, iSrcOffset, newDstWord, ParticleSizeToReplace);
                                                 iSrcOffset += newDstWord.Length - 1;
-                                                bHasOverded = true;
-                                                isWorkCase = true;
+                                                bReplaced = true;
+                                                isParticleReplaced = true;
                                                 break;
                                             }
                                         }
                                     }
 
-                                    if (isWorkCase)
+                                    if (isParticleReplaced)
                                         break;
                                 }
                             }
 
                             // When no particle form matched, the plain glossary entry is used.
                             // SizeToReplace counts the text characters matched, which for
-                            // special-case entries leave out the leading '\\'.
+                            // word-start entries leave out the leading '\\'.
                             Utils.ReplaceStr(ref strBuilder, iSrcOffset, Word.Dst, SizeToReplace);
                             iSrcOffset += Word.Dst.Length - 1;
-                            bHasOverded = true;
+                            bReplaced = true;
                             break;
                         }
                     }
-                    if (bHasOverded)
+                    if (bReplaced)
                         KV.Value.SetKOR(strBuilder.ToString());
                 }
             }
@@ -213,72 +212,72 @@ namespace ArteryGearTranslator
             }
 
             {
-                byte[] test = new byte[File.Length];
-                int tempsize = (int)File.Length;
-                File.Read(test, 0, tempsize);
+                byte[] SheetBytes = new byte[File.Length];
+                int SheetSize = (int)File.Length;
+                File.Read(SheetBytes, 0, SheetSize);
                 File.Close();
 
-                int translateCounter = 0;
+                int LoadPercent = 0;
 
                 int memIter = 0;
-                while (memIter < tempsize)
+                while (memIter < SheetSize)
                 {
-                    if (test[memIter++] == 0xA)
+                    if (SheetBytes[memIter++] == Utils.NEXTLINE)
                         break;
                 }
 
-                while (memIter < tempsize)
+                while (memIter < SheetSize)
                 {
-                    T val = new T();
-                    int tempIter = 0;
+                    T Row = new T();
+                    int Column = 0;
 
-                    bool IsDontRead = false;
-                    bool IsDontRead2 = false;
+                    bool IsInQuotes = false;
+                    bool IsAfterQuote = false;
                     byte bytebefore = 0;
-                    while (memIter < tempsize)
+                    while (memIter < SheetSize)
                     {
-                        byte byteRead = test[memIter++];
+                        byte byteRead = SheetBytes[memIter++];
 
-                        if (IsDontRead2)
+                        if (IsAfterQuote)
                         {
                             // A quote straight after a closing quote is kept as a literal quote
                             // character, and the field stays quoted.
-                            IsDontRead2 = false;
-                            if (byteRead == 0x22 && !IsDontRead)
+                            IsAfterQuote = false;
+                            if (byteRead == Utils.QUOTE && !IsInQuotes)
                             {
-                                IsDontRead = true;
-                                val.PushByte(byteRead, tempIter);
+                                IsInQuotes = true;
+                                Row.PushByte(byteRead, Column);
                                 continue;
                             }
                         }
-                        if (byteRead == 0x22 && bytebefore != 0x5c)
+                        if (byteRead == Utils.QUOTE && bytebefore != 0x5c)
                         {
-                            IsDontRead2 = true;
-                            IsDontRead = !IsDontRead;
+                            IsAfterQuote = true;
+                            IsInQuotes = !IsInQuotes;
                         }
                         else if (byteRead == 0x27 && bytebefore != 0x5c)
                         {
                             // An apostrophe not already preceded by a backslash is stored escaped
                             // as \'.
-                            val.PushByte(0x5c, tempIter);
-                            val.PushByte(0x27, tempIter);
+                            Row.PushByte(0x5c, Column);
+                            Row.PushByte(0x27, Column);
                         }
-                        else if (byteRead == 0x2C)
+                        else if (byteRead == Utils.COMMA)
                         {
-                            if (IsDontRead)
+                            if (IsInQuotes)
                             {
-                                val.PushByte(byteRead, tempIter);
+                                Row.PushByte(byteRead, Column);
                             }
                             else
                             {
-                                tempIter++;
+                                Column++;
                             }
                         }
-                        else if (byteRead == 0xA)
+                        else if (byteRead == Utils.NEXTLINE)
                         {
-                            if (IsDontRead)
+                            if (IsInQuotes)
                             {
-                                val.PushByte(byteRead, tempIter);
+                                Row.PushByte(byteRead, Column);
                             }
                             else
                                 break;
@@ -288,26 +287,26 @@ namespace ArteryGearTranslator
                             continue;
                         }
                         else
-                            val.PushByte(byteRead, tempIter);
+                            Row.PushByte(byteRead, Column);
 
                         bytebefore = byteRead;
                     }
-                    val.PostRead();
+                    Row.PostRead();
                     try
                     {
                         // A duplicate key throws; the error is printed and the first row is kept.
-                        Sheet.Add(val.GetKey(), val);
+                        Sheet.Add(Row.GetKey(), Row);
                     }
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex.Message);
                     }
 
-                    if (translateCounter != (int)(memIter / (tempsize * 0.01)))
+                    if (LoadPercent != (int)(memIter / (SheetSize * 0.01)))
                     {
-                        translateCounter = (int)(memIter / (tempsize * 0.01));
+                        LoadPercent = (int)(memIter / (SheetSize * 0.01));
                         Console.Write("\r[ Loading Sheet : ");
-                        Console.Write(translateCounter);
+                        Console.Write(LoadPercent);
                         Console.Write("% ]");
                     }
                 }
