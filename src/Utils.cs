@@ -184,28 +184,28 @@ namespace ArteryGearTranslator
         /// </summary>
         static public string GetLine(ref FileStream File, byte Delim, byte Except = 0)
         {
-            var FirstLetter = new byte[0];
+            var LineBytes = new byte[0];
             for (var next = File.ReadByte(); next != Delim && next != -1; next = File.ReadByte())
             {
                 if (Except != next)
-                    AddByteToArray(ref FirstLetter, (byte)next);
+                    AddByteToArray(ref LineBytes, (byte)next);
             }
 
-            return ByteToString(FirstLetter);
+            return ByteToString(LineBytes);
         }
         /// <summary>
         /// Same rules as the FileStream overload, but returns raw bytes with no decoding.
         /// </summary>
         static public byte[] GetLine(ref MemoryStream Stream, byte Delim, byte Except = 0)
         {
-            var FirstLetter = new byte[0];
+            var LineBytes = new byte[0];
             for (var next = Stream.ReadByte(); next != Delim && next != -1; next = Stream.ReadByte())
             {
                 if (Except != next)
-                    AddByteToArray(ref FirstLetter, (byte)next);
+                    AddByteToArray(ref LineBytes, (byte)next);
             }
 
-            return FirstLetter;
+            return LineBytes;
         }
         
         /// <summary>
@@ -231,14 +231,12 @@ namespace ArteryGearTranslator
             Text= strBuilder.ToString();
         }
         /// <summary>
-        /// Edits the given builder in place; the ref assignment rebinds it to the same object.
+        /// Edits the given builder in place.
         /// </summary>
         static public void ReplaceStr(ref StringBuilder Text, int index, string Dst, int NumDelete)
         {
-            StringBuilder strBuilder = Text;
-            strBuilder.Remove(index, NumDelete);
-            strBuilder.Insert(index, Dst);
-            Text = strBuilder;
+            Text.Remove(index, NumDelete);
+            Text.Insert(index, Dst);
         }
 
         /// <summary>
@@ -305,7 +303,7 @@ namespace ArteryGearTranslator
                     if(!bCheckedDataName)
                     {
                         Text.Append((char)BufferStream[i]);
-                        if (BufferStream[i] == 0xA)
+                        if (BufferStream[i] == NEXTLINE)
                         {
                             var index = Contains(Text.ToString(), "Data_Xls", false);
                             if (index > -1)
@@ -370,13 +368,13 @@ namespace ArteryGearTranslator
             {
                 for (var i = 0; i < BufferStream.Length; i += 8)
                 {
-                    var Texture = new byte[8];
+                    var Chunk = new byte[8];
                     var ChunkSize = BufferStream.Length - i;
                     for (var j = 0u; j < 8 && j < ChunkSize; j++)
                     {
-                        Texture[j] = (byte)(BufferStream[i + j] ^ XORKey[j]);
+                        Chunk[j] = (byte)(BufferStream[i + j] ^ XORKey[j]);
                     }
-                    File.Write(Texture, 0, ChunkSize > 8 ? 8 : ChunkSize);
+                    File.Write(Chunk, 0, ChunkSize > 8 ? 8 : ChunkSize);
                 }
             }
             else
@@ -558,7 +556,7 @@ namespace ArteryGearTranslator
                     var strBuilder = new StringBuilder();
                     for (; i < EndIndex; i++)
                     {
-                        strBuilder.Append((char)InText[i]);
+                        strBuilder.Append(InText[i]);
                     }
                     AddElement(ref Params, strBuilder.ToString());
 
@@ -569,7 +567,7 @@ namespace ArteryGearTranslator
                 }
                 else
                 {
-                    OutText.Append((char)InText[i]);
+                    OutText.Append(InText[i]);
                 }
             }
             OutFormatText = OutText.ToString();
@@ -586,11 +584,11 @@ namespace ArteryGearTranslator
             if (FormatText.Length == 0)
                 return false;
 
-            ValidationText[] temp = new ValidationText[0];
+            ValidationText[] Placeholders = new ValidationText[0];
             for (uint i = 0; i < Params.Length; i++)
             {
                 var val = new ValidationText("{"+ i.ToString()+"}", Params[i]);
-                AddElement(ref temp, val);
+                AddElement(ref Placeholders, val);
             }
 
             ResultText = FormatText;
@@ -599,7 +597,7 @@ namespace ArteryGearTranslator
             var NumReplace = 0;
             for (var iSrcOffset = 0; iSrcOffset < ResultText.Length; iSrcOffset++)
             {
-                foreach (var Word in temp)
+                foreach (var Word in Placeholders)
                 {
                     // Every placeholder starts with '{', so the loop is cut short by comparing
                     // first characters only.
@@ -625,7 +623,7 @@ namespace ArteryGearTranslator
                 }
             }
 
-            return NumReplace == temp.Length;
+            return NumReplace == Placeholders.Length;
         }
 
         /// <summary>
@@ -646,7 +644,7 @@ namespace ArteryGearTranslator
             if (TextToTranslate.ContainsKey(FormatText))
                 TemplateText = TextToTranslate[FormatText];
 
-            bool bIsTransplitedAll = false;
+            bool bHasUntranslatedParam = false;
             for(uint i = 0; i < Params.Length; i++)
             {
                 if (TextToTranslate.ContainsKey(Params[i]))
@@ -656,14 +654,14 @@ namespace ArteryGearTranslator
                 else
                 {
                     AddElement(ref TranslatedParams, Params[i]);
-                    bIsTransplitedAll = true;
+                    bHasUntranslatedParam = true;
                 }
             }
 
 
             var strBuilder = new StringBuilder();
             string result;
-            if (CompositeFormatText(TemplateText, TranslatedParams, out result) && !bIsTransplitedAll)
+            if (CompositeFormatText(TemplateText, TranslatedParams, out result) && !bHasUntranslatedParam)
             {
                 strBuilder.Append(result);
             }
