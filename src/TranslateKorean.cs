@@ -37,7 +37,7 @@ class TranslateKorean
 			bool NeedTranslate = true;
 			StringBuilder Sb = new StringBuilder();
 			bool Escape = false;
-			bool EscapeBraket = false;
+			bool EscapeBracket = false;
 			for (; Len < Src.Length; Len++)
 			{
 				if (Src[Len] == '\n')
@@ -73,13 +73,11 @@ class TranslateKorean
 						Sb.Append('＆');
 						continue;
 					}
-					else if (
-						Src[Len] == '#')
-						if (Len >= Src.Length - 1 || Src[Len + 1] != '<')
-						{
-							Sb.Append('＃');
-							continue;
-						}
+					else if (Src[Len] == '#' && (Len >= Src.Length - 1 || Src[Len + 1] != '<'))
+					{
+						Sb.Append('＃');
+						continue;
+					}
 					if (Src[Len] == '<' || (Src[Len] == '#' && Len < Src.Length - 1 && Src[Len + 1] == '<'))
 					{
 						if (Sb.Length > 0)
@@ -94,7 +92,7 @@ class TranslateKorean
 				if (Src[Len] == '>' && Escape == true)
 				{
 					Escape = false;
-					EscapeBraket = true;
+					EscapeBracket = true;
 					Len += 1;
 					break;
 				}
@@ -105,7 +103,7 @@ class TranslateKorean
 			{
 				NeedTranslate = false;
 			}
-			else if (EscapeBraket == true)
+			else if (EscapeBracket == true)
 			{
 				// Remove ><
 				Sb.Remove((Sb.Length - 1), 1);
@@ -114,7 +112,7 @@ class TranslateKorean
 			}
 			if (NeedTranslate == false)
 			{
-				EscapeStr = EscapeStr.Append(Sb.ToString());
+				EscapeStr.Append(Sb.ToString());
 			}
 			else
 			{
@@ -148,33 +146,33 @@ class TranslateKorean
 					bool HasQuote = false;
 					// Translated string by API can contain double quote, which will be parsed as string escapement.
 					// We need to recovery the string like "AA"CCC"BBB to “AA”CCC“BBB
-					bool IsInBraket = false;
+					bool IsInBracket = false;
 					for (int InnerLen = 0; InnerLen < DataAreaOnly.Length; InnerLen++)
 					{
 						// Full-width % & # are changed back to ASCII, reversing the substitution
 						// made before sending.
-						if (DataAreaOnly[InnerLen] == (char)65285)
+						if (DataAreaOnly[InnerLen] == '％')
 						{
 							EscapeStr.Append('%');
 						}
-						else if (DataAreaOnly[InnerLen] == (char)65286)
+						else if (DataAreaOnly[InnerLen] == '＆')
 						{
 							EscapeStr.Append('&');
 						}
-						else if (DataAreaOnly[InnerLen] == (char)65283)
+						else if (DataAreaOnly[InnerLen] == '＃')
 						{
 							EscapeStr.Append('#');
 						}
 						else if (DataAreaOnly[InnerLen] == '{')
 						{
-							IsInBraket = true;
+							IsInBracket = true;
 							EscapeStr.Append('{');
 						}
 						else if (DataAreaOnly[InnerLen] == '}')
 						{
 							// A } with no opening { gets a { placed before the run of digits just
 							// before it.
-							if (IsInBraket == false)
+							if (IsInBracket == false)
 							{
 								// Only string and }, so we appended { to the front first so now..
 								// Let's search for number here
@@ -188,19 +186,19 @@ class TranslateKorean
 								}
 							}
 							EscapeStr.Append('}');
-							IsInBraket = false;
+							IsInBracket = false;
 						}
 						else if (DataAreaOnly[InnerLen] == '"' || DataAreaOnly[InnerLen] == '\'')
 						{
 							if (HasQuote == false)
 							{
 								HasQuote = true;
-								EscapeStr.Append((char)0x201C);
+								EscapeStr.Append('“');
 							}
 							else
 							{
 								HasQuote = false;
-								EscapeStr.Append((char)0x201D);
+								EscapeStr.Append('”');
 							}
 						}
 						else if (DataAreaOnly[InnerLen] == '\\')
@@ -226,12 +224,12 @@ class TranslateKorean
 										if (HasQuote == false)
 										{
 											HasQuote = true;
-											EscapeStr.Append((char)0x201C);
+											EscapeStr.Append('“');
 										}
 										else
 										{
 											HasQuote = false;
-											EscapeStr.Append((char)0x201D);
+											EscapeStr.Append('”');
 										}
 										break;
 									}
@@ -259,9 +257,9 @@ class TranslateKorean
 					NeedToMatchOriginalString = true;
 
 					// In special case which braket is unclosed, try to determine closed point.
-					if (IsInBraket)
+					if (IsInBracket)
 					{
-						for (int i = 0; IsInBraket && i < EscapeStr.Length; i++)
+						for (int i = 0; IsInBracket && i < EscapeStr.Length; i++)
 						{
 							if (EscapeStr[i] == '{')
 							{
@@ -277,7 +275,7 @@ class TranslateKorean
 										else if (EscapeStr[j] != '}')
 										{
 											EscapeStr.Insert(j, '}');
-											IsInBraket = false;
+											IsInBracket = false;
 											break;
 										}
 									}
@@ -286,7 +284,7 @@ class TranslateKorean
 						}
 					}
 
-					if (EscapeBraket)
+					if (EscapeBracket)
 					{
 						EscapeStr.Insert(TranslatedStart, '〈');
 						EscapeStr.Append('〉');
@@ -301,7 +299,7 @@ class TranslateKorean
 
 				if (NeedToMatchOriginalString == false)
 				{
-					EscapeStr = EscapeStr.Append(Sb.ToString());
+					EscapeStr.Append(Sb.ToString());
 				}
 			}
 		}
@@ -313,11 +311,9 @@ class TranslateKorean
 	public void TranslateToKor()
 	{
 		// Dispatch multiple tasks
-		int counter = 0;
 		Thread[] Threads = Array.Empty<Thread>();
 		foreach (var It in StringMap)
 		{
-			++counter;
 			if (It.Key.Length > 0)
 			{
 				// Each key gets its own thread and the foreach variable is captured per iteration;
