@@ -65,12 +65,12 @@ namespace ArteryGearTranslator
         public string[] GetOptions()
         {
             string[] Options = Array.Empty<string>();
-            byte[] FindOptionPharse = Utils.StringToByte("option0=\"");
+            byte[] FindOptionPhrase = Utils.StringToByte("option0=\"");
             for (int i = 0; i < 10; i++)
             {
                 // Byte 6 is the digit in "option0=\"", so the first pass searches for option1.
-                FindOptionPharse[6]++;
-                byte[] OptionByte = LineParser(FindOptionPharse, (byte)'\"');
+                FindOptionPhrase[6]++;
+                byte[] OptionByte = LineParser(FindOptionPhrase, (byte)'\"');
                 if (OptionByte.Length == 0)
                 {
                     break;
@@ -89,14 +89,14 @@ namespace ArteryGearTranslator
             {
                 return;
             }
-            MemoryStream BeforeMem = new MemoryStream();
+            MemoryStream ResultMem = new MemoryStream();
             int StartIdx = 0;
             int FindTextStartLen = FindTextStart.Length;
             for (int i = 0; i < Line.Length; i++)
             {
                 if (Utils.EqualBytes(Line, i, FindTextStart, false))
                 {
-                    byte[] FindedBeforeText = Array.Empty<byte>();
+                    byte[] OldText = Array.Empty<byte>();
                     int j;
                     for (j = i + FindTextStartLen; j < Line.Length; j++)
                     {
@@ -106,24 +106,24 @@ namespace ArteryGearTranslator
                         }
                         else
                         {
-                            Utils.AddByteToArray(ref FindedBeforeText, Line[j]);
+                            Utils.AddByteToArray(ref OldText, Line[j]);
                         }
                     }
                     // Example: key at i=10 with length 7 and an old value of 4 bytes, so bytes up
                     // to 17 are kept and copying resumes at 21, at the end byte.
                     int StartPartLength = i + FindTextStartLen;
-                    int EndStartIdx = StartPartLength + FindedBeforeText.Length;
-                    BeforeMem.Write(Line, StartIdx, StartPartLength - StartIdx);
-                    BeforeMem.Write(ReplaceText, 0, ReplaceText.Length);
+                    int EndStartIdx = StartPartLength + OldText.Length;
+                    ResultMem.Write(Line, StartIdx, StartPartLength - StartIdx);
+                    ResultMem.Write(ReplaceText, 0, ReplaceText.Length);
                     StartIdx = EndStartIdx;
 
                     i = EndStartIdx - 1;
                 }
             }
-            BeforeMem.Write(Line, StartIdx, (Line.Length - StartIdx));
-            Line = new byte[BeforeMem.Length];
-            BeforeMem.Position = 0;
-            BeforeMem.Read(Line, 0, (int)BeforeMem.Length);
+            ResultMem.Write(Line, StartIdx, (Line.Length - StartIdx));
+            Line = new byte[ResultMem.Length];
+            ResultMem.Position = 0;
+            ResultMem.Read(Line, 0, (int)ResultMem.Length);
         }
         public void SetKey(string InKey)
         {
@@ -143,9 +143,9 @@ namespace ArteryGearTranslator
         /// </summary>
         public void SetOption(string InOption, int Idx)
         {
-            byte[] FindOptionPharse = Utils.StringToByte("option0=\"");
-            FindOptionPharse[6] = (byte)(FindOptionPharse[6] + Idx);
-            ApplyText(FindOptionPharse, (byte)'\"', Utils.StringToByte(InOption));
+            byte[] FindOptionPhrase = Utils.StringToByte("option0=\"");
+            FindOptionPhrase[6] = (byte)(FindOptionPhrase[6] + Idx);
+            ApplyText(FindOptionPhrase, (byte)'\"', Utils.StringToByte(InOption));
         }
         /// <summary>
         /// Adds a comma after a closing '}' so the line can be followed by another entry; a
@@ -310,7 +310,7 @@ namespace ArteryGearTranslator
         public KORPlotRawSheet(string LoaderFileName, string SheetFileName, string Directory) : base(LoaderFileName, Directory)
         {
             Dictionary<string, string> MustTranslateText;
-            string[] ConfrimedKOR;
+            string[] NotKoreanKeys;
             FileStream SheetIOStream = new FileStream(SheetFileName, FileMode.Open);
             MemoryStream SheetMemStream = new MemoryStream();
             SheetMemStream.SetLength(SheetIOStream.Length);
@@ -337,7 +337,7 @@ namespace ArteryGearTranslator
             }
 
             MustTranslateText = new Dictionary<string, string>();
-            ConfrimedKOR = Array.Empty<string>();
+            NotKoreanKeys = Array.Empty<string>();
             foreach (KeyValuePair<string, PlotLineData> PlotContentKeyValue in KeyLineData)
             {
                 // An unchanged line keeps its mark; changed or new non-ASCII content is passed to
@@ -348,7 +348,7 @@ namespace ArteryGearTranslator
                     {
                         if (SheetKeyLineData[PlotContentKeyValue.Key].bIsNotKorean == true)
                         {
-                            Utils.AddElement(ref ConfrimedKOR, PlotContentKeyValue.Key);
+                            Utils.AddElement(ref NotKoreanKeys, PlotContentKeyValue.Key);
                         }
                     }
                     else
@@ -367,13 +367,13 @@ namespace ArteryGearTranslator
                     }
                 }
             }
-            MassFilterKorean MassTranslator = new MassFilterKorean();
-            MassTranslator.FilterKoreanText(ref MustTranslateText);
+            MassFilterKorean KoreanFilter = new MassFilterKorean();
+            KoreanFilter.FilterKoreanText(ref MustTranslateText);
             
-            // Keys left in MustTranslateText after filtering are marked as confirmed too.
+            // Keys left in MustTranslateText after filtering are marked as not Korean too.
             foreach (KeyValuePair<string, string> KeyValue in MustTranslateText)
             {
-                Utils.AddElement(ref ConfrimedKOR, KeyValue.Key);
+                Utils.AddElement(ref NotKoreanKeys, KeyValue.Key);
             }
             MustTranslateText.Clear();
             Console.Write("\n");
@@ -390,9 +390,9 @@ namespace ArteryGearTranslator
                 SheetStream.WriteByte((byte)'\t');
 
                 bool bIsCheck = false;
-                foreach (string Confrimed in ConfrimedKOR)
+                foreach (string NotKoreanKey in NotKoreanKeys)
                 {
-                    if (Confrimed == PlotContentKeyValue.Key)
+                    if (NotKoreanKey == PlotContentKeyValue.Key)
                     {
                         bIsCheck = true;
                         break;
@@ -408,11 +408,11 @@ namespace ArteryGearTranslator
 
             // Marked keys are dropped from KeyLineData, so their content is not used as Korean
             // text in Apply.
-            foreach (string Checked in ConfrimedKOR)
+            foreach (string NotKoreanKey in NotKoreanKeys)
             {
-                if (KeyLineData.ContainsKey(Checked))
+                if (KeyLineData.ContainsKey(NotKoreanKey))
                 {
-                    KeyLineData.Remove(Checked);
+                    KeyLineData.Remove(NotKoreanKey);
                 }
             }
         }
