@@ -41,11 +41,11 @@ namespace ArteryGearTranslator
         /// </summary>
         public void Translate(ELangType LangType)
         {
-            Dictionary<string, string> Sentencies = new Dictionary<string, string>();
-            int Var = 0;
-            int MaxVar;
+            Dictionary<string, string> Sentences = new Dictionary<string, string>();
+            int Count = 0;
+            int MaxCount;
             Dictionary<string, string> OneLineTranslateDatas;
-            Dictionary<string, string> AlreadyFiltered;
+            Dictionary<string, string> TranslatedTexts;
             int MinUnit;
             int Percent = 0;
             foreach (KeyValuePair<string, PlotNameSheetRowData> KeyData in Sheet)
@@ -60,29 +60,29 @@ namespace ArteryGearTranslator
                     }
                     else
                     {
-                        if (!Sentencies.ContainsKey(KeyData.Key))
+                        if (!Sentences.ContainsKey(KeyData.Key))
                         {
-                            Sentencies.Add(KeyData.Key, "");
+                            Sentences.Add(KeyData.Key, "");
                         }
                     }
                 }
                 // Prints progress only when the integer percent changes, e.g. 3 of 200 rows gives
                 // 1%, so the console is not flooded.
-                if (Percent != (++Var) * 100 / Sheet.Count)
+                if (Percent != (++Count) * 100 / Sheet.Count)
                 {
-                    Percent = Var * 100 / Sheet.Count;
+                    Percent = Count * 100 / Sheet.Count;
                     Console.Write("\r[ Collecting Text : " + Percent.ToString() + "% ]");
                 }
             }
             Console.Write("\n");
 
-            Var = 0;
-            MaxVar = Sentencies.Count;
+            Count = 0;
+            MaxCount = Sentences.Count;
             OneLineTranslateDatas = new Dictionary<string, string>();
-            AlreadyFiltered = new Dictionary<string, string>();
+            TranslatedTexts = new Dictionary<string, string>();
             // Progress step of about 1% of the pending items, clamped to 1 so the modulo below
             // never divides by zero when fewer than 100 items remain.
-            MinUnit = (int)(MaxVar * 0.01f);
+            MinUnit = (int)(MaxCount * 0.01f);
             if (MinUnit == 0)
             {
                 MinUnit = 1;
@@ -90,13 +90,13 @@ namespace ArteryGearTranslator
             // TranslateKorean.GLoc is static, so it must be set before any translator instance is
             // created in the loop below.
             TranslateKorean.GLoc = (LangType == ELangType.CN) ? ESrcLoc.CN : ESrcLoc.JAP;
-            foreach (KeyValuePair<string, string> KeyData in Sentencies)
+            foreach (KeyValuePair<string, string> KeyData in Sentences)
             {
                 if (KeyData.Value.Length == 0)
                 {
                     if (Utils.IsASCIIText(KeyData.Key))
                     {
-                        AlreadyFiltered.Add(KeyData.Key, KeyData.Key);
+                        TranslatedTexts.Add(KeyData.Key, KeyData.Key);
                     }
                     else
                     {
@@ -105,24 +105,24 @@ namespace ArteryGearTranslator
                 }
                 // Flushes a batch when it reaches 25 entries or on the last item, so a final
                 // partial batch is still translated.
-                if ((++Var) == MaxVar || OneLineTranslateDatas.Count == 25)
+                if ((++Count) == MaxCount || OneLineTranslateDatas.Count == 25)
                 {
-                    Console.Write("\r[ Translating : " + Var.ToString() + " / " + MaxVar.ToString() + " ]");
+                    Console.Write("\r[ Translating : " + Count.ToString() + " / " + MaxCount.ToString() + " ]");
                     TranslateKorean translator = new TranslateKorean(OneLineTranslateDatas);
                     translator.TranslateToKor();
                     foreach (KeyValuePair<string, string> TranslatedData in OneLineTranslateDatas)
                     {
-                        // Add throws on a duplicate key; keys come from the Sentencies dictionary,
+                        // Add throws on a duplicate key; keys come from the Sentences dictionary,
                         // so each one reaches here only once.
-                        AlreadyFiltered.Add(TranslatedData.Key, TranslatedData.Value);
+                        TranslatedTexts.Add(TranslatedData.Key, TranslatedData.Value);
                     }
                     OneLineTranslateDatas.Clear();
                 }
                 else
                 {
-                    if ((Var % MinUnit) == 0)
+                    if ((Count % MinUnit) == 0)
                     {
-                        Console.Write("\r[ Translating : " + Var.ToString() + " / " + MaxVar.ToString() + " ]");
+                        Console.Write("\r[ Translating : " + Count.ToString() + " / " + MaxCount.ToString() + " ]");
                     }
                 }
             }
@@ -132,9 +132,9 @@ namespace ArteryGearTranslator
             foreach (KeyValuePair<string, PlotNameSheetRowData> KeyData in Sheet)
             {
                 if ((KeyData.Value.KOR.Length == 0) &&
-                    (AlreadyFiltered.ContainsKey(KeyData.Key)))
+                    (TranslatedTexts.ContainsKey(KeyData.Key)))
                 {
-                    KeyData.Value.KOR = AlreadyFiltered[KeyData.Key];
+                    KeyData.Value.KOR = TranslatedTexts[KeyData.Key];
                 }
             }
         }
@@ -151,8 +151,8 @@ namespace ArteryGearTranslator
             File.Delete(TranslateSheetFileName);
             FileStream NameTranslateWriter = new FileStream(TranslateSheetFileName, FileMode.Create);
             NameTranslateWriter.Write(Utils.StringToByte("Confirmed, Source, KOR\n"));
-            int Var = 0;
-            int VarCurrent = 0;
+            int Percent = 0;
+            int Count = 0;
             foreach (KeyValuePair<string, PlotNameSheetRowData> KeyData in Sheet)
             {
                 // A confirmed row gets an 'O' in the first column; an unconfirmed one leaves it
@@ -177,10 +177,10 @@ namespace ArteryGearTranslator
                 }
                 NameTranslateWriter.WriteByte((byte)'\n');
                 // Same integer-percent throttling as in Translate.
-                if ((((++VarCurrent) * 100 / Sheet.Count) != Var))
+                if ((((++Count) * 100 / Sheet.Count) != Percent))
                 {
-                    Var = VarCurrent * 100 / Sheet.Count;
-                    Console.Write("\r[ Dumping : " + Var.ToString() + "% ]");
+                    Percent = Count * 100 / Sheet.Count;
+                    Console.Write("\r[ Dumping : " + Percent.ToString() + "% ]");
                 }
             }
             Console.Write("\n");
