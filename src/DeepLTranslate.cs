@@ -31,8 +31,7 @@ namespace ArteryGearTranslator
             string authKey = Environment.GetEnvironmentVariable("DEEPL_AUTH_KEY") ?? "YOUR_DEEPL_AUTH_KEY";
             request.Headers.Add("Authorization", "DeepL-Auth-Key " + authKey);
             request.Method = "POST";
-            string srcText = SrcText;
-            byte[] data = Encoding.UTF8.GetBytes("text=" + Uri.EscapeDataString(srcText) + "&target_lang=ko");
+            byte[] data = Encoding.UTF8.GetBytes("text=" + Uri.EscapeDataString(SrcText) + "&target_lang=ko");
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = data.Length;
             request.Timeout = 30000;
@@ -89,8 +88,7 @@ namespace ArteryGearTranslator
             string authKey = Environment.GetEnvironmentVariable("DEEPL_AUTH_KEY") ?? "YOUR_DEEPL_AUTH_KEY";
             request.Headers.Add("Authorization", "DeepL-Auth-Key " + authKey);
             request.Method = "POST";
-            string srcText = SrcText;
-            byte[] data = Encoding.UTF8.GetBytes("text=" + Uri.EscapeDataString(srcText) + "&target_lang=ko");
+            byte[] data = Encoding.UTF8.GetBytes("text=" + Uri.EscapeDataString(SrcText) + "&target_lang=ko");
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = data.Length;
             request.Timeout = 30000;

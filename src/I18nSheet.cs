@@ -274,7 +274,6 @@ namespace ArteryGearTranslator
 
             int total_text_count;
             Dictionary<string, string> ToTranslate = new Dictionary<string, string>();
-            int total_length = 0;
             int flush_ind = 0;
             Dictionary<string /* Src */, string /* Dest */> TranslatedText = new Dictionary<string, string>();
             Dictionary<string /* Src */, string /* Dest */> TranslatedText_JP = new Dictionary<string, string>();
@@ -299,16 +298,15 @@ namespace ArteryGearTranslator
                     else
                     {
                         ToTranslate.Add(i.Key, "");
-                        total_length += i.Key.Length;
                     }
                 }
                 /* Translate Mode */
                 if ((++count == total_text_count) || (ToTranslate.Count == _MassTranslate))
                 {
                     Console.Write("\r[ Translating : " + count.ToString() + " / " + total_text_count.ToString() + " ]");
-                    TranslateKorean Translate = new TranslateKorean(ToTranslate);
+                    TranslateKorean Translator = new TranslateKorean(ToTranslate);
 
-                    Translate.TranslateToKor();
+                    Translator.TranslateToKor();
                     foreach (var j in ToTranslate)
                     {
                         TranslatedText.Add(j.Key, j.Value);
@@ -337,16 +335,15 @@ namespace ArteryGearTranslator
                     else if (!ToTranslate.ContainsKey(i.Key))
                     {
                         ToTranslate.Add(i.Key, "");
-                        total_length += i.Key.Length;
                     }
                 }
                 /* Translate Mode */
                 if ((++count == total_text_count) || (ToTranslate.Count == _MassTranslate))
                 {
                     Console.Write("\r[ Translating : " + count.ToString() + " / " + total_text_count.ToString() + " ]");
-                    TranslateKorean Translate = new TranslateKorean(ToTranslate);
+                    TranslateKorean Translator = new TranslateKorean(ToTranslate);
 
-                    Translate.TranslateToKor();
+                    Translator.TranslateToKor();
                     foreach (var j in ToTranslate)
                     {
                         TranslatedText_JP.Add(j.Key, j.Value);

@@ -34,9 +34,8 @@ class MassFilterKorean
 		while (Index < Total)
 		{
 			string key = KeyArray[Index];
-			if (KeyText.TryGetValue(key, out string? opt_text))
+			if (KeyText.TryGetValue(key, out string? text))
 			{
-				string text = opt_text;
 				bool IsKor = false;
 				if (text.Length > 0)
 				{
