@@ -159,9 +159,9 @@ namespace ArteryGearTranslator
                             // value begins at 109. A 5-byte original runs to 114, and bytes
                             // 109..113 are replaced by the Korean bytes.
                             int TextEndIndex = TextStartIndex + OriginText.Length;
-                            byte[] KODefaultArr = Utils.StringToByte(KoreanTextString);
+                            byte[] KoreanTextBytes = Utils.StringToByte(KoreanTextString);
                             output.Write(BufferStream, ReadLastLength, TextStartIndex - ReadLastLength);
-                            output.Write(KODefaultArr, 0, KODefaultArr.Length);
+                            output.Write(KoreanTextBytes, 0, KoreanTextBytes.Length);
 
                             ReadLastLength = TextEndIndex;
                             // Resuming at TextEndIndex lets the closing quote be copied by the
@@ -202,8 +202,7 @@ namespace ArteryGearTranslator
 
         public I18nRawSheet(string LoaderFileName, string Directory, bool bNotCollectText = false)
         {
-            // SrcDirectory starts out null; += on a null string gives just Directory.
-            SrcDirectory += Directory;
+            SrcDirectory = Directory;
             Files = Array.Empty<I18nFileData>();
             KeyTextData = new Dictionary<string, string>();
             /* Decypt Data */

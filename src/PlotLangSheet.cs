@@ -45,7 +45,7 @@ class PlotLangSheet
 	/// </summary>
 	public PlotLangSheet(PlotRawSheet CN, PlotRawSheet JAP, ref KORPlotRawSheet KOR, string ForceCNTextFileName, string InLangSheetFileName)
 	{
-		string[] KORLines = Array.Empty<string>();
+		string[] NotKORKeys = Array.Empty<string>();
 		if (InLangSheetFileName.Length > 0)
 		{
 			LangSheetFileName = InLangSheetFileName;
@@ -61,7 +61,7 @@ class PlotLangSheet
 				// Keys not marked KOR are collected but not used later here.
 				if (!Utils.EqualString("KOR", Lang, false))
 				{
-					Utils.AddElement(ref KORLines, Key);
+					Utils.AddElement(ref NotKORKeys, Key);
 				}
 			}
 		}

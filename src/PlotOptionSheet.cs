@@ -26,7 +26,7 @@ namespace ArteryGearTranslator
         /// Hides the base version: rows are keyed by each option string instead of the speaker
         /// name, and empty options are never returned by GetOptions.
         /// </summary>
-        public void CheckNeedTranslate(PlotRawSheet RawSheet)
+        public new void CheckNeedTranslate(PlotRawSheet RawSheet)
         {
             foreach (KeyValuePair<string, PlotLineData> LineData in RawSheet.KeyLineData)
             {
