@@ -53,11 +53,11 @@ namespace ArteryGearTranslator
                 response.Close();
                 responseReader.Close();
                 var result = resultText.Trim();
-                var deepLResult = "detected_source_language\":\"";
+                var detectedLanguageMarker = "detected_source_language\":\"";
                 // Takes the value after the first "detected_source_language":" in the raw JSON. If
                 // that marker is absent, index 1 is out of range and the exception is not a
                 // WebException, so it escapes this method.
-                return result.Split(deepLResult)[1].Split('"')[0];
+                return result.Split(detectedLanguageMarker)[1].Split('"')[0];
             }
             catch (WebException ex)
             {

@@ -127,7 +127,7 @@ class PlotContentSheet
 
 		// Collect strings to translate
 		int I = 0;
-		int iBefore = 0;
+		int PrevPercent = 0;
 		foreach (var It in Sheet)
 		{
 			if (It.Value.bNeedTranslate)
@@ -144,10 +144,10 @@ class PlotContentSheet
 			}
 			// The percentage is printed only when it changes; Sheet.Count is non-zero inside the
 			// loop.
-			if (iBefore != ((++I) * 100 / Sheet.Count))
+			if (PrevPercent != ((++I) * 100 / Sheet.Count))
 			{
-				iBefore = (I * 100 / Sheet.Count);
-				Console.Write($"\r[ Collecting Text : {iBefore}% ]");
+				PrevPercent = (I * 100 / Sheet.Count);
+				Console.Write($"\r[ Collecting Text : {PrevPercent}% ]");
 			}
 		}
 
@@ -156,7 +156,7 @@ class PlotContentSheet
 		I = 0;
 		int MaxI = CollectedStr.Count;
 		Dictionary<string, string> PendingList = new Dictionary<string, string>();
-		Dictionary<string, string> PureTranslateList = new Dictionary<string, string>();
+		Dictionary<string, string> TranslatedList = new Dictionary<string, string>();
 		// Progress is printed about every 1% of entries, but at least every entry.
 		int LogDivideCount = (int)(MaxI * 0.01f);
 		if (LogDivideCount == 0)
@@ -171,7 +171,7 @@ class PlotContentSheet
 			{
 				if(Utils.IsASCIIText(It.Key) == true)
 				{
-					PureTranslateList.Add(It.Key, It.Key);
+					TranslatedList.Add(It.Key, It.Key);
 				}
 				else{
 					PendingList.Add(It.Key, "");
@@ -182,13 +182,13 @@ class PlotContentSheet
 			if (++I == MaxI || PendingList.Count == 25)
 			{
 				Console.Write($"\r[ Translating : {I} / {MaxI} ]");
-				TranslateKorean Task = new TranslateKorean(PendingList);
-				Task.TranslateToKor();
+				TranslateKorean Translator = new TranslateKorean(PendingList);
+				Translator.TranslateToKor();
 
 				// Inject to the CollectedStr that should be serialized
 				foreach (var It2 in PendingList)
 				{
-					PureTranslateList.Add(It2.Key, It2.Value);
+					TranslatedList.Add(It2.Key, It2.Value);
 				}
 				PendingList.Clear();
 			}
@@ -203,9 +203,9 @@ class PlotContentSheet
 		foreach (var It in Sheet)
 		{
 			// Rows whose source was not collected keep their current KOR.
-			if (It.Value.bNeedTranslate && PureTranslateList.ContainsKey(It.Value.Src))
+			if (It.Value.bNeedTranslate && TranslatedList.ContainsKey(It.Value.Src))
 			{
-				It.Value.KOR = PureTranslateList[It.Value.Src];
+				It.Value.KOR = TranslatedList[It.Value.Src];
 			}
 		}
 	}
